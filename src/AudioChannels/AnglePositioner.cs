@@ -1,0 +1,364 @@
+namespace AudioChannels {
+    using Markers;
+    using Weighting;
+    using System;
+    using System.ComponentModel;
+    using System.Drawing;
+    using System.Runtime.CompilerServices;
+    using System.Runtime.InteropServices;
+    using System.Windows.Forms;
+
+    public partial class AnglePositioner : UserControl {
+        /// <summary>
+        /// Channel positions in unit coordinates with Y up; the defaults lie on the unit circle at
+        /// 45, 90 and 157.5 degrees from the front.
+        /// </summary>
+        public System.Drawing.PointF[] Positions;
+        /// <summary>
+        /// Right-clicking a point toggles its enabled flag.
+        /// </summary>
+        public bool[] PointEnabled;
+        private IndexCallback indexChanged;
+        private FlagChangedHandler stateChanged;
+        public bool FineMode;
+        public static float HitRadius;
+        /// <summary>
+        /// Index of the point being dragged, or -1 when none is.
+        /// </summary>
+        public int SelectedIndex;
+        /// <summary>
+        /// Position held before the drag began, restored if the mouse leaves the control.
+        /// </summary>
+        public System.Drawing.PointF SavedPoint;
+        public float MaxX;
+        public float MaxY;
+        public float Scale;
+        public float CenterX;
+        public float CenterY;
+        /// <summary>
+        /// Points with an index below this count are drawn in brighter colours.
+        /// </summary>
+        public int ActiveCount;
+        public static int PointCount;
+        private System.Drawing.Font labelFont;
+        private System.Drawing.SolidBrush labelBrush;
+        private System.ComponentModel.Container components;
+
+        [MethodImpl(MethodImplOptions.Synchronized)]
+        public void AddIndexChanged(IndexCallback i) {
+            this.indexChanged = (IndexCallback)Delegate.Combine(this.indexChanged, i);
+        }
+
+        [MethodImpl(MethodImplOptions.Synchronized)]
+        public void RemoveIndexChanged(IndexCallback i) {
+            this.indexChanged = (IndexCallback)Delegate.Remove(this.indexChanged, i);
+        }
+
+        protected void OnIndexChanged(Int32 i) {
+            IndexCallback j = this.indexChanged;
+            if ((j != null)) {
+                j.Invoke(i);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.Synchronized)]
+        public void AddStateChanged(FlagChangedHandler i) {
+            this.stateChanged = (FlagChangedHandler)Delegate.Combine(this.stateChanged, i);
+        }
+
+        [MethodImpl(MethodImplOptions.Synchronized)]
+        public void RemoveStateChanged(FlagChangedHandler i) {
+            this.stateChanged = (FlagChangedHandler)Delegate.Remove(this.stateChanged, i);
+        }
+
+        protected void OnStateChanged([MarshalAs(UnmanagedType.U1)] bool i) {
+            FlagChangedHandler j = this.stateChanged;
+            if ((j != null)) {
+                j.Invoke(i);
+            }
+        }
+
+        /// <summary>
+        /// If adding to the container fails, the half-built control is disposed.
+        /// </summary>
+        public AnglePositioner(IContainer i) : this() {
+            bool j = false;
+            try {
+                i.Add(this);
+                j = true;
+            } finally {
+                if (!(j)) {
+                    base.Dispose(true);
+                }
+            }
+        }
+
+        public AnglePositioner() : base() {
+            bool done = false;
+            try {
+                this.InitializeComponent();
+                this.labelFont = new Font("Arial", 16.0f);
+                this.labelBrush = new SolidBrush(Color.Green);
+                this.SelectedIndex = -1;
+                this.Dock = DockStyle.Fill;
+                this.ActiveCount = 0;
+                this.FineMode = true;
+                // Raised during construction, before anyone can have subscribed, so no handler
+                // sees it.
+                this.OnStateChanged(true);
+                this.PointEnabled = new bool[8];
+                int n = 0;
+                // All eight channels start enabled.
+                do {
+                    this.PointEnabled[n] = true;
+                    n = n + 1;
+                } while (n < 8);
+                this.Positions = new PointF[8];
+                this.Positions[0] = new PointF(-0.7071f, 0.7071f);
+                this.Positions[1] = new PointF(0.7071f, 0.7071f);
+                this.Positions[2] = new PointF(-0.7071f, -0.7071f);
+                this.Positions[3] = new PointF(0.7071f, -0.7071f);
+                this.Positions[4] = new PointF(-1f, 0f);
+                this.Positions[5] = new PointF(1f, 0f);
+                this.Positions[6] = new PointF(-0.3827f, -0.9239f);
+                this.Positions[7] = new PointF(0.3827f, -0.9239f);
+                done = true;
+            } finally {
+                if (!(done)) {
+                    base.Dispose(true);
+                }
+            }
+        }
+
+        public void RaiseIndexChanged(int i) {
+            this.OnIndexChanged(i);
+        }
+
+        private void DisposeComponents() {
+            Container i = this.components;
+            if (i != null) {
+                i.Dispose();
+            }
+        }
+
+        private void InitializeComponent() {
+            this.SuspendLayout();
+            this.BorderStyle = BorderStyle.Fixed3D;
+            this.DoubleBuffered = true;
+            this.Name = "Positioner";
+            this.Size = new Size(146, 146);
+            this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.HandleMouseDown);
+            this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.HandleMouseMove);
+            this.Resize += new System.EventHandler(this.HandleResize);
+            this.KeyUp += new System.Windows.Forms.KeyEventHandler(this.HandleKeyUp);
+            this.Paint += new System.Windows.Forms.PaintEventHandler(this.HandlePaint);
+            this.MouseLeave += new System.EventHandler(this.HandleMouseLeave);
+            this.MouseUp += new System.Windows.Forms.MouseEventHandler(this.HandleMouseUp);
+            this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.HandleKeyDown);
+            this.ResumeLayout(false);
+        }
+
+        /// <summary>
+        /// Four grid cells span the shorter side, so a 146 by 146 client area gives Scale 36.25
+        /// with its center at 72.5.
+        /// </summary>
+        private void HandleResize(Object i, EventArgs j) {
+            this.MaxX = this.ClientSize.Width - 1;
+            float height = this.ClientSize.Height - 1;
+            this.MaxY = height;
+            this.Scale = Math.Min(this.MaxX, height) * 0.25f;
+            this.CenterX = this.MaxX * 0.5f;
+            this.CenterY = this.MaxY * 0.5f;
+        }
+
+        private void HandlePaint(Object i, PaintEventArgs j) {
+            Brush l;
+            Pen gridPen = new Pen(Color.Gray);
+            // Five lines at -2 to +2 Scale units mark the unit and double-radius grid.
+            int step = -2;
+            do {
+                float x = (float)((double)this.Scale * step + this.CenterX);
+                j.Graphics.DrawLine(gridPen, x, 0f, x, this.MaxY);
+                step = step + 1;
+            } while (step <= 2);
+            step = -2;
+            do {
+                float y = (float)((double)this.Scale * step + this.CenterY);
+                j.Graphics.DrawLine(gridPen, 0f, y, this.MaxX, y);
+                step = step + 1;
+            } while (step <= 2);
+            Pen circlePen = new Pen(Color.Black);
+            // The outer ring has radius 2 and the inner ring radius 1 in unit coordinates.
+            float outerSize = this.Scale * 4f;
+            double outerRadius = this.Scale * 2d;
+            j.Graphics.DrawEllipse(circlePen, (float)(this.CenterX - outerRadius), (float)(this.CenterY - outerRadius), outerSize, outerSize);
+            float innerSize = this.Scale * 2f;
+            j.Graphics.DrawEllipse(circlePen, (float)((double)this.CenterX - this.Scale), (float)((double)this.CenterY - this.Scale), innerSize, innerSize);
+            int count = this.Positions.Length;
+            for (int k = 0; k < count; k++) {
+                PointF point = this.Positions[k];
+                float x = (float)((double)point.X * this.Scale + this.CenterX);
+                // Screen Y grows downward, so unit Y is subtracted from the center.
+                float y = (float)(this.CenterY - (double)point.Y * this.Scale);
+                if (k >= this.ActiveCount) {
+                    if (this.PointEnabled[k]) {
+                        l = new SolidBrush(Color.FromArgb(0, 128, 0));
+                    }
+                    else {
+                        l = new SolidBrush(Color.FromArgb(128, 0, 0));
+                    }
+                }
+                else if (this.PointEnabled[k]) {
+                    l = new SolidBrush(Color.FromArgb(0, 255, 0));
+                }
+                else {
+                    l = new SolidBrush(Color.FromArgb(255, 0, 0));
+                }
+                if (k != this.SelectedIndex) {
+                    // The ellipse is 8 wide and HitRadius tall, which matches only while HitRadius
+                    // stays 8.
+                    j.Graphics.FillEllipse(l, (float)(x - HitRadius * 0.5), (float)(y - HitRadius * 0.5), 8f, HitRadius);
+                }
+                j.Graphics.DrawString(k.ToString(), this.labelFont, this.labelBrush, x, y);
+            }
+            int selected = this.SelectedIndex;
+            // The selected point is drawn last in yellow so it sits on top of the others.
+            if (selected >= 0) {
+                PointF point = this.Positions[selected];
+                double y = this.CenterY - (double)point.Y * this.Scale;
+                double x = (double)point.X * this.Scale + this.CenterX;
+                j.Graphics.FillEllipse(new SolidBrush(Color.Yellow), (float)(x - HitRadius * 0.5), (float)(y - HitRadius * 0.5), 8f, HitRadius);
+            }
+        }
+
+        private void HandleMouseDown(Object i, System.Windows.Forms.MouseEventArgs j) {
+            int count = this.Positions.Length;
+            int hit = -1;
+            // The first point within HitRadius pixels of the cursor wins, so an overlapping point
+            // with a lower index takes precedence.
+            for (int k = 0; k < count; k++) {
+                PointF point = this.Positions[k];
+                float dx = (float)((float)j.X - ((double)point.X * this.Scale + this.CenterX));
+                float dy = (float)((float)j.Y - (this.CenterY - (double)point.Y * this.Scale));
+                if (Math.Sqrt((double)dx * dx + (double)dy * dy) <= HitRadius) {
+                    hit = k;
+                    break;
+                }
+            }
+            if (hit >= 0) {
+                if (j.Button == System.Windows.Forms.MouseButtons.Left) {
+                    this.SelectedIndex = hit;
+                    this.SavedPoint = this.Positions[hit];
+                    this.RaiseIndexChanged(hit);
+                } else if (j.Button == System.Windows.Forms.MouseButtons.Right) {
+                    this.PointEnabled[hit] = !this.PointEnabled[hit];
+                    // A toggle sends -1, meaning no point is selected.
+                    this.RaiseIndexChanged(-1);
+                }
+                this.Invalidate();
+            }
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        private unsafe bool SnapAxis(float* i, float j) {
+            double tolerance = 0.1f;
+            if (*i > j - tolerance && *i <= j + tolerance) {
+                *i = j;
+                return true;
+            }
+            float l = -j;
+            // The upper bound tolerance - j equals -j + tolerance, which mirrors the first test.
+            if (*i > l - tolerance && *i <= tolerance - j) {
+                *i = l;
+                return true;
+            }
+            double k = j * 2d;
+            if (*i > k - tolerance && *i <= k + tolerance) {
+                *i = j * 2f;
+                return true;
+            }
+            if (*i > l * 2d - tolerance && *i <= tolerance - k) {
+                *i = j * -2f;
+                return true;
+            }
+            return false;
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        private unsafe bool SnapPoint(float* i, float* j, float k, float l) {
+            float savedX = *i;
+            float savedY = *j;
+            // The X snap can succeed while the Y snap fails, so the restore below undoes the
+            // partial write.
+            if (this.SnapAxis(i, k) && this.SnapAxis(j, l)) {
+                return true;
+            }
+            *i = savedX;
+            *j = savedY;
+            if (this.SnapAxis(i, l) && this.SnapAxis(j, k)) {
+                return true;
+            }
+            *i = savedX;
+            *j = savedY;
+            return false;
+        }
+
+        private void HandleMouseLeave(Object i, EventArgs j) {
+            int k = this.SelectedIndex;
+            if (k >= 0) {
+                // Leaving the control mid-drag cancels it by restoring the position saved on
+                // mouse-down.
+                this.Positions[k] = this.SavedPoint;
+                this.SelectedIndex = -1;
+                this.Invalidate();
+                this.RaiseIndexChanged(-1);
+            }
+        }
+
+        private void HandleMouseUp(Object i, System.Windows.Forms.MouseEventArgs j) {
+            if (j.Button == System.Windows.Forms.MouseButtons.Left) {
+                this.SelectedIndex = -1;
+                this.Invalidate();
+                this.RaiseIndexChanged(-1);
+            }
+        }
+
+        private void HandleKeyDown(Object i, System.Windows.Forms.KeyEventArgs j) {
+            // Holding Shift turns off FineMode and releasing it turns FineMode back on.
+            if (j.KeyCode == System.Windows.Forms.Keys.ShiftKey) {
+                this.FineMode = false;
+                this.OnStateChanged(false);
+            }
+        }
+
+        private void HandleKeyUp(Object i, System.Windows.Forms.KeyEventArgs j) {
+            if (j.KeyCode == System.Windows.Forms.Keys.ShiftKey) {
+                this.FineMode = true;
+                this.OnStateChanged(true);
+            }
+        }
+
+        /// <summary>
+        /// Managed components are released only on an explicit dispose.
+        /// </summary>
+        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool i) {
+            if (i) {
+                try {
+                    this.DisposeComponents();
+                }
+                finally {
+                    base.Dispose(true);
+                }
+            }
+            else {
+                base.Dispose(false);
+            }
+        }
+
+        static AnglePositioner() {
+            PointCount = 8;
+            // Hit radius in pixels, also used as the drawn dot height.
+            HitRadius = 8f;
+        }
+    }
+}

@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+using FileDragging;
+
+namespace ClipboardNames
+{
+    /// <summary>
+    /// Puts entries whose Tag and ExtraValue are both set and unequal first, then orders by value,
+    /// largest first.
+    /// </summary>
+    class DescendingNullableCpComparer : IComparer<IndexEntry>
+    {
+        public int Compare(IndexEntry i, IndexEntry j)
+        {
+            bool iDiffers = i.Tag != null && i.ExtraValue != null && i.Tag != i.ExtraValue;
+            bool jDiffers = j.Tag != null && j.ExtraValue != null && j.Tag != j.ExtraValue;
+            if (iDiffers && !jDiffers)
+            {
+                return -1;
+            }
+            if (!iDiffers && jDiffers)
+            {
+                return 1;
+            }
+
+            // Tag wins over ExtraValue; an entry with neither counts as 0, so it sorts last.
+            uint a = i.Tag ?? i.ExtraValue ?? 0u;
+            uint b = j.Tag ?? j.ExtraValue ?? 0u;
+
+            if (a < b)
+            {
+                return 1;
+            }
+            else if (a > b)
+            {
+                return -1;
+            }
+            else
+            {
+                return 0;
+            }
+        }
+    }
+}

@@ -1,0 +1,882 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Text;
+using System.Threading;
+using System.Xml;
+
+namespace Collation
+{
+  internal partial class SamiExtractor
+  {
+    /// <summary>
+    /// FixedAddressValueType keeps each of these statics at one address, so native code can hold
+    /// pointers to them.
+    /// </summary>
+    [FixedAddressValueType]
+    internal static int UnloadGuard;
+    [FixedAddressValueType]
+    internal static Markers.E.A CurrentState;
+    [FixedAddressValueType]
+    internal static bool IsInitialized;
+    [FixedAddressValueType]
+    internal static Markers.E.A PendingState;
+    [FixedAddressValueType]
+    internal static int RegisteredCount;
+    [FixedAddressValueType]
+    internal static Markers.E.A LastState;
+    [FixedAddressValueType]
+    internal static Markers.E.A SavedState;
+    [FixedAddressValueType]
+    internal static uint BufferCapacity;
+    [FixedAddressValueType]
+    internal static Keys.c ObjectHandle;
+
+    [FixedAddressValueType]
+    internal unsafe static delegate*<void>* ThunkTable;
+
+    [FixedAddressValueType]
+    internal unsafe static delegate*<void>* ThunkTableCurrent;
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public extern static unsafe void* GetNativeHandle();
+
+    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public extern static void ReleaseHandle(int p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public extern static void Startup();
+
+    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public extern static void SetFlags(uint p0);
+
+    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public extern static void LogError(string p0, Exception p1);
+
+    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public extern static void LogMessage(string p0);
+
+    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public extern static void Shutdown();
+
+    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public extern static void LogException(Exception p0, Exception p1);
+
+    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public extern static void RegisterUnloadHandler(EventHandler p0);
+
+    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public extern static void DetachHandlers();
+
+    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public extern static unsafe int GetVersion(DragHost.a* p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public extern static unsafe void CopyWords(uint* p0, short* p1);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public extern static unsafe void CopyBuffer(short* p0, short* p1, uint p2);
+
+    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public extern static unsafe void SetMemory(void* p0, int p1);
+
+    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public extern static int GetErrorCode();
+
+    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public extern static unsafe int GetStatus(void* p0);
+
+    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public extern static unsafe int CompareBlocks(void* p0, void* p1);
+
+    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public extern static unsafe int TransformBlock(void* p0, void* p1, int p2, void* p3);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public extern static unsafe ClipboardNames.F* BuildCrcTable(ClipboardNames.F* p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public extern static unsafe void SetEntryFlag(ClipboardNames.F* p0, [MarshalAs(UnmanagedType.U1)] bool p1);
+
+    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public extern static unsafe int QueryInfo(void* p0, ClipboardNames.E* p1);
+
+    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public extern static unsafe void* AllocateBuffer(uint p0);
+
+    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public extern static unsafe F.a* CreateContext();
+
+    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public extern static unsafe int InitializeContext(F.a* p0, int p1);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public extern static unsafe uint ComputeChecksum(byte* p0, uint p1, uint p2);
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsUnset()
+    {
+      int num;
+      // Returns true for any cg other than uint.MaxValue.
+      if (cg == uint.MaxValue)
+      {
+        num = 0;
+      }
+      else
+      {
+        num = 1;
+      }
+      return unchecked((byte)num) != 0;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsOwnedByCurrent()
+    {
+      return (unchecked((byte)((cg == 1u) ? 1 : 0)) != 0);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsUnowned()
+    {
+      return (unchecked((byte)((cg == 0u) ? 1 : 0)) != 0);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsCaUnset()
+    {
+      int num;
+      if (ca == uint.MaxValue)
+      {
+        num = 0;
+      }
+      else
+      {
+        num = 1;
+      }
+      return unchecked((byte)num) != 0;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsIdle()
+    {
+      // Returns true when cg is uint.MaxValue or ca is not. Otherwise it returns true only when cg
+      // is neither 0 nor 1.
+      if (unchecked((byte)((cg != uint.MaxValue) ? 1 : 0)) == 0)
+      {
+        return true;
+      }
+      if (unchecked((byte)((ca != uint.MaxValue) ? 1 : 0)) != 0)
+      {
+        return true;
+      }
+      int num;
+      if (unchecked((byte)((cg == 1u) ? 1 : 0)) == 0 && unchecked((byte)((cg == 0u) ? 1 : 0)) == 0)
+      {
+        num = 1;
+      }
+      else
+      {
+        num = 0;
+      }
+      return unchecked((byte)num) != 0;
+    }
+
+    internal static unsafe int ReleaseBlock(void* i)
+    {
+      GC.KeepAlive(2147483647);
+      return 0;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool ShouldShutdown()
+    {
+      int num;
+      if (c() && !ai || (D() && !ak && cd == default(B)))
+      {
+        num = 1;
+      }
+      else
+      {
+        num = 0;
+      }
+      return unchecked((byte)num) != 0;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsReady()
+    {
+      return aj;
+    }
+
+    internal static void ResetRegisteredCount()
+    {
+      RegisteredCount = 0;
+    }
+
+    internal static void ResetUnloadGuard()
+    {
+      UnloadGuard = 0;
+    }
+
+    internal static void ClearInitialized()
+    {
+      IsInitialized = false;
+    }
+
+    internal static void ResetLastState()
+    {
+      LastState = default(Markers.E.A);
+    }
+
+    internal static void ResetPendingState()
+    {
+      PendingState = default(Markers.E.A);
+    }
+
+    internal static void ResetSavedState()
+    {
+      SavedState = default(Markers.E.A);
+    }
+
+    internal static void ResetCurrentState()
+    {
+      CurrentState = default(Markers.E.A);
+    }
+
+    internal unsafe static void OnInitializeFailed(Keys.B* i)
+    {
+      SetHandleTarget((Markers.C*)i, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+      hu();
+    }
+
+    [DebuggerStepThrough]
+    internal unsafe static void OnRegisterUnloadFailed(Keys.B* i)
+    {
+      // The message is set first, so a failure during registration is reported with it.
+      SetHandleTarget((Markers.C*)i, "The C++ module failed to load during registration for the unload events.\n");
+      RegisterUnloadHandler(new System.EventHandler(OnDomainUnload));
+    }
+
+    internal static void FinishUnload()
+    {
+      ja();
+    }
+
+    internal unsafe static int Unload(void* i)
+    {
+      iz();
+      ai = false;
+      // au ensures DetachHandlers and the clearing of cd happen only once per registration.
+      if (au)
+      {
+        DetachHandlers();
+        cd = default(B);
+        au = false;
+      }
+      ak = false;
+      return 0;
+    }
+
+    [PrePrepareMethod, ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    internal static void OnDomainUnload(object i, System.EventArgs j)
+    {
+      // The body runs at most once, and only when handlers were registered; the first caller to
+      // swap UnloadGuard to 1 wins. The caller that brings al to zero also runs ig.
+      if (unchecked((RegisteredCount != 0) && (Interlocked.Exchange(ref UnloadGuard, 1) == 0)))
+      {
+        bool flag = Interlocked.Decrement(ref al) == 0;
+        ja();
+        if (unchecked((byte)(flag ? 1 : 0)) != 0)
+        {
+          ig();
+        }
+      }
+    }
+
+    [DebuggerStepThrough, ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    internal unsafe static void OnUnloadFailure(Keys.B* i, Exception j)
+    {
+      try
+      {
+        bool flag = Interlocked.Decrement(ref al) == 0;
+        FinishUnload();
+        if (unchecked((byte)(flag ? 1 : 0)) != 0)
+        {
+          ig();
+        }
+      }
+      catch (Exception exception1)
+      {
+        LogException(j, exception1);
+      }
+    }
+
+    [DebuggerStepThrough, ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    internal unsafe static void SafeInvoke(Keys.B* i)
+    {
+      // flag records whether al was incremented, so a failure undoes the count only in that case.
+      bool flag = false;
+      RuntimeHelpers.PrepareConstrainedRegions();
+      try
+      {
+        SetHandleTarget((Markers.C*)i, "The C++ module failed to load.\n");
+        // Incrementing in the finally of an empty try keeps a thread abort from landing between
+        // the increment and setting flag.
+        RuntimeHelpers.PrepareConstrainedRegions();
+        try
+        {
+        }
+        finally
+        {
+          Interlocked.Increment(ref al);
+          flag = true;
+        }
+        D(i);
+      }
+      catch (Exception exception1)
+      {
+        if (flag)
+        {
+          OnUnloadFailure(i, exception1);
+        }
+        // The message logged is the text last stored by SetHandleTarget, which names the step that
+        // failed.
+        LogError(GetHandleTarget((Markers.C*)i), exception1);
+      }
+    }
+
+    internal unsafe static Keys.B* Wrap(Keys.B* i)
+    {
+      AllocHandle((Markers.C*)i);
+      return i;
+    }
+
+    internal unsafe static void ReleaseWrapped(Keys.B* i)
+    {
+      FreeGcHandle((Markers.C*)i);
+    }
+
+    [DebuggerStepThrough]
+    internal unsafe static Markers.C* AllocHandle(Markers.C* i)
+    {
+      // The handle starts with no target. Its int value is kept in the first four bytes at i,
+      // where the other handle helpers read it back.
+      GCHandle gCHandle = GCHandle.Alloc(null);
+      *((int*)i) = GCHandle.ToIntPtr(gCHandle).ToInt32();
+      return i;
+    }
+
+    [DebuggerStepThrough]
+    internal unsafe static void FreeGcHandle(Markers.C* i)
+    {
+      IntPtr intPtr = new IntPtr(*((int*)i));
+      GCHandle gCHandle = (GCHandle)intPtr;
+      gCHandle.Free();
+      *((int*)i) = 0;
+    }
+
+    [DebuggerStepThrough]
+    internal unsafe static Markers.C* SetHandleTarget(Markers.C* i, string j)
+    {
+      IntPtr intPtr = new IntPtr(*((int*)i));
+      GCHandle gCHandle = (GCHandle)intPtr;
+      gCHandle.Target = j;
+      return i;
+    }
+
+    internal unsafe static string GetHandleTarget(Markers.C* i)
+    {
+      IntPtr intPtr = new IntPtr(*((int*)i));
+      GCHandle gCHandle = (GCHandle)intPtr;
+      return ((string)gCHandle.Target);
+    }
+
+    internal unsafe static void RegisterCallback()
+    {
+      a((delegate*<void>)&iu);
+    }
+
+    [DebuggerStepThrough]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool EnsureLoaded()
+    {
+      // ii runs only when ch() reports false, and ch() is checked again afterwards.
+      if (!ch())
+      {
+        ii();
+      }
+      return ch();
+    }
+
+    [DebuggerStepThrough]
+    internal unsafe static int InitializeTableA()
+    {
+      bool flag = true;
+      int num = 0;
+      if (EnsureLoaded() == flag)
+      {
+        IntPtr utf16 = Marshal.AllocHGlobal(128);
+        be = (delegate* <void>*)utf16.ToPointer();
+        bd = be;
+        bc = ((uint)32);
+        num = 1;
+      }
+      return num;
+    }
+
+    [DebuggerStepThrough]
+    internal unsafe static int InitializeBuffers()
+    {
+      // Unlike InitializeTableA, this returns 1 even when loading fails, leaving the table unset.
+      bool flag = true;
+      if (EnsureLoaded() == flag)
+      {
+        IntPtr utf16 = Marshal.AllocHGlobal(128);
+        ThunkTable = (delegate* <void>*)utf16.ToPointer();
+        ThunkTableCurrent = ThunkTable;
+        BufferCapacity = ((uint)32);
+      }
+      return 1;
+    }
+
+    [DebuggerStepThrough]
+    internal unsafe static void SetObjectHandle(Keys.c* i, object j)
+    {
+      *((int*)i) = 0;
+      a(i, j);
+    }
+
+    [DebuggerStepThrough]
+    internal unsafe static ValueType GetObjectHandle(Keys.c* i)
+    {
+      // A stored 0 means no handle and gives null.
+      uint num = unchecked((uint)(*((int*)i)));
+      if (unchecked(num != 0))
+      {
+        IntPtr value = new IntPtr(num);
+        return (GCHandle.FromIntPtr(value).Target as ValueType);
+      }
+      return null;
+    }
+
+    [DebuggerStepThrough]
+    internal static ModuleHandle GetModuleHandle()
+    {
+      return typeof(SamiExtractor).Module.ModuleHandle;
+    }
+
+    [DebuggerStepThrough]
+    internal unsafe static delegate*<void*> ResolveFunctionPointer(delegate*<void*> i)
+    {
+      // The pointer's value is taken as a method token of this module and resolved to its native
+      // entry point.
+      IntPtr intPtr = GetModuleHandle().ResolveMethodHandle((int)(void*)i).GetFunctionPointer();
+      return (delegate* <void*>)intPtr.ToPointer();
+    }
+
+    /// <summary>
+    /// Fills 256 entries of an MSB-first CRC-32 table with the polynomial 0x04C11DB7 (79764919). i
+    /// must have room for 256 uints. Example: table[0] is 0 and table[1] is 0x04C11DB7.
+    /// </summary>
+    internal unsafe static F.F* BuildCrcTable(F.F* i)
+    {
+      uint* table = (uint*)i;
+      for (uint index = 0u; index < 256u; index++)
+      {
+        uint crc = index << 24;
+        for (int bit = 0; bit < 8; bit++)
+        {
+          if ((crc & 2147483648u) != 0)
+          {
+            crc = unchecked(crc << 1 ^ 79764919u);
+          }
+          else
+          {
+            crc = (crc << 1);
+          }
+        }
+        table[index] = crc;
+      }
+      return i;
+    }
+
+    /// <summary>
+    /// Rounds up to a multiple of 2048: 1 gives 2048, 2048 stays 2048 and 0 stays 0. Values above
+    /// 4294965248 wrap to 0.
+    /// </summary>
+    internal static uint AlignTo2048(uint i)
+    {
+      return unchecked((i + (uint)2047) & (uint)4294965248);
+    }
+
+    /// <summary>
+    /// Accepts ASCII letters, digits, backslash, underscore, percent and dot. Everything else is
+    /// rejected, including '/', space and bytes above 127, which are negative here.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsFileNameChar(sbyte i)
+    {
+      int num;
+      if (unchecked(i >= 65 && i <= 90))
+      {
+        num = 1;
+      }
+      else
+      {
+        if (unchecked(i >= 97 && i <= 122))
+        {
+          num = 1;
+        }
+        else
+        {
+          switch (unchecked((int)i))
+          {
+            case 92:
+            case 95:
+            {
+              num = 1;
+              break;
+            }
+            default:
+            {
+              if (unchecked(i >= 48 && i <= 57))
+              {
+                num = 1;
+              }
+              else
+              {
+                switch (unchecked((int)i))
+                {
+                  case 37:
+                  case 46:
+                  {
+                    num = 1;
+                    break;
+                  }
+                  default:
+                  {
+                    num = 0;
+                    break;
+                  }
+                }
+              }
+              break;
+            }
+          }
+        }
+      }
+      return (unchecked((byte)num) != 0);
+    }
+
+    internal static sbyte ToLowerAscii(sbyte i)
+    {
+      int num;
+      // i + 191 as a byte falls in 0..25 only for 65..90, so only 'A' to 'Z' change. Example: 65
+      // becomes 97.
+      if (unchecked((byte)(i + 191) <= 25u))
+      {
+        num = unchecked((int)checked((sbyte)(unchecked(((int)i) + 32u))));
+      }
+      else
+      {
+        num = unchecked((int)i);
+      }
+      return (sbyte)num;
+    }
+
+    internal static void FindGapOffset(SortedDictionary<ulong, FileDragging.IndexEntry> i, uint j, ref uint k, ref uint l, ref uint @as)
+    {
+      SortedDictionary<ulong, FileDragging.IndexEntry>.ValueCollection.Enumerator enumerator = i.Values.GetEnumerator();
+      while (enumerator.MoveNext())
+      {
+        FileDragging.IndexEntry current = enumerator.Current;
+        uint num;
+        if (current.Partition == k)
+        {
+          num = unchecked(current.Offset - l);
+          @as = num;
+          if (num >= j)
+          {
+            return;
+          }
+        }
+        else
+        {
+          // The entry lies in a later partition, so the gap is the rest of the current one.
+          // 157286400 is 150 * 1024 * 1024 bytes, the partition size used throughout.
+          num = unchecked(157286400u - l);
+          @as = num;
+          if (num >= j)
+          {
+            return;
+          }
+          // The scan moves to the entry's partition and starts again at offset 0.
+          k = current.Partition;
+          l = 0u;
+        }
+        // The next candidate start is this entry's end rounded up to 2048. Example: Offset 4096
+        // and Length 100 give 6144.
+        l = unchecked(current.Offset + current.Length + 2047u & 4294965248u);
+      }
+      // This is the space after the last entry. If it is too small, the result is offset 0 of the
+      // next partition, with a whole partition as the gap.
+      uint num2 = unchecked(157286400u - l);
+      @as = num2;
+      if (num2 < j)
+      {
+        k = unchecked(k + 1u);
+        l = 0u;
+        @as = ((uint)157286400);
+      }
+    }
+
+    /// <summary>
+    /// Returns the last entry in key order whose Length is at most j, which need not be the longest
+    /// such entry. The result is null when none qualifies or the dictionary is empty.
+    /// </summary>
+    internal static FileDragging.IndexEntry FindFloorEntry(SortedDictionary<ulong, FileDragging.IndexEntry> i, uint j)
+    {
+      FileDragging.IndexEntry current;
+      FileDragging.IndexEntry found = null;
+      SortedDictionary<ulong, FileDragging.IndexEntry>.ValueCollection.Enumerator enumerator = i.Values.GetEnumerator();
+      if (enumerator.MoveNext())
+      {
+        do
+        {
+          current = enumerator.Current;
+          if (current.Length <= j)
+          {
+            found = current;
+          }
+        }
+        while (enumerator.MoveNext());
+      }
+      return found;
+    }
+
+    /// <summary>
+    /// Rewrites a raw image at the reader's position as a 4-bytes-per-pixel bitmap whose pixels
+    /// start at 56. Example: 64 wide by 32 high gives 8192 bytes of pixels and a file size of 8248.
+    /// </summary>
+    internal static void WriteBitmap(BinaryWriter i, BinaryReader j, FileDragging.IndexEntry k)
+    {
+      long start = j.BaseStream.Position;
+      Keys.IndexHeader source = ReadBitmapHeader(j);
+      DragHost.FileHeader header = new DragHost.FileHeader();
+      header.RecordField01 = 19778;
+      uint imageSize = unchecked(source.HeaderField07 * source.HeaderField06 * 4u);
+      header.RecordField12 = imageSize;
+      header.RecordField02 = unchecked(imageSize + 56u);
+      header.RecordField05 = 56u;
+      header.RecordField06 = 40u;
+      header.RecordField07 = (int)source.HeaderField06;
+      // A negative height marks rows as top-down, so source rows are copied in the order read.
+      header.RecordField08 = (-(int)source.HeaderField07);
+      header.RecordField09 = 1;
+      header.RecordField10 = unchecked((ushort)source.HeaderField09);
+      WriteBitmapHeader(i, header);
+      // HeaderField02 is the pixel data offset counted from the start of the source header.
+      j.BaseStream.Position = source.HeaderField02 + start;
+      // This seek is absolute, so the writer must be at offset 0 when the header is written.
+      i.BaseStream.Position = (long)header.RecordField05;
+      uint row = 0u;
+      while (row < source.HeaderField07)
+      {
+        // Each row is width * 4 bytes.
+        byte[] bytes = j.ReadBytes((int)source.HeaderField06 << 2);
+        i.Write(bytes);
+        row = unchecked(row + 1u);
+      }
+    }
+
+    internal static Keys.IndexHeader ReadBitmapHeader(BinaryReader i)
+    {
+      // Reads exactly the struct's marshalled size through a pinned buffer, and the handle is
+      // freed before returning.
+      GCHandle gCHandle = GCHandle.Alloc(i.ReadBytes(Marshal.SizeOf(typeof(Keys.IndexHeader))), GCHandleType.Pinned);
+      Keys.IndexHeader result = (Keys.IndexHeader)Marshal.PtrToStructure(gCHandle.AddrOfPinnedObject(), typeof(Keys.IndexHeader));
+      gCHandle.Free();
+      return result;
+    }
+
+    internal static void WriteBitmapHeader(BinaryWriter i, DragHost.FileHeader j)
+    {
+      byte[] array = new byte[checked(Marshal.SizeOf(typeof(DragHost.FileHeader)))];
+      GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
+      IntPtr ptr = gCHandle.AddrOfPinnedObject();
+      Marshal.StructureToPtr(j, ptr, fDeleteOld: true);
+      gCHandle.Free();
+      i.Write(array, 0, Marshal.SizeOf(typeof(DragHost.FileHeader)));
+    }
+
+    internal static void ConvertSubtitles(BinaryWriter i, BinaryReader j, FileDragging.IndexEntry k)
+    {
+      Console.WriteLine("ExtractSami");
+      // These reads start wherever the reader is, which must be the start of the entry's header.
+      // Nine ints and a float after these fields are skipped.
+      uint sampleRate = unchecked((uint)j.ReadInt32());
+      j.ReadInt32();
+      int sampleCount = j.ReadInt32();
+      uint samplesPerBlock = unchecked((uint)j.ReadInt32());
+      for (int skipped = 0; skipped < 9; skipped++)
+      {
+        j.ReadInt32();
+      }
+      j.ReadSingle();
+      // Blocks start 1024 bytes into the entry.
+      long position = unchecked(k.Offset + 1024u);
+
+      XmlDocument xmlDocument = new XmlDocument();
+      XmlElement xmlElement = xmlDocument.CreateElement("SAMI");
+      xmlDocument.AppendChild(xmlElement);
+      XmlElement xmlElement2 = xmlDocument.CreateElement("HEAD");
+      xmlDocument.DocumentElement.AppendChild(xmlElement2);
+      XmlElement xmlElement3 = xmlDocument.CreateElement("SAMIParam");
+      xmlElement2.AppendChild(xmlElement3);
+      // Example: 441000 samples at 44100 per second give 10000 ms.
+      int duration = (int)Math.Round((uint)sampleCount * 1000.0 / sampleRate);
+      XmlNode xmlNode = xmlDocument.CreateTextNode("\r\nProgram {(C) EIDOS}\r\nMedia {}\r\nMetrics {time:ms; duration:" + duration.ToString() + "}\r\nSpec {MSFT:1.0;}\r\n");
+      xmlElement3.AppendChild(xmlNode);
+      XmlElement xmlElement5 = xmlDocument.CreateElement("STYLE");
+      xmlElement5.SetAttribute("TYPE", "text/css");
+      xmlElement2.AppendChild(xmlElement5);
+      XmlElement xmlElement4 = xmlDocument.CreateElement("BODY");
+      xmlDocument.DocumentElement.AppendChild(xmlElement4);
+      XmlComment xmlComment = xmlDocument.CreateComment("\r\nP { font-family:sans-serif; color:white; }\r\n#Source { color: orange; font-family: arial; font-size: 12pt; }\r\n#Small { Name: SmallTxt; font-size: 8pt; color: yellow; }\r\n#Big { Name: BigTxt; font-size: 12pt; color: magenta; }\r\n.US { Name: English (US) captions; lang: en-US; SAMIType: CC; }\r\n.FR { Name: French captions; lang: fr; SAMIType: CC; }\r\n.DE { Name: German captions; lang: de; SAMIType: CC; }\r\n.IT { Name: Italian captions; lang: it; SAMIType: CC; }\r\n.ES { Name: Spanish captions; lang: es; SAMIType: CC; }\r\n.JA { Name: Japanese captions; lang: ja; SAMIType: CC; }\r\n.PT { Name: Portuges captions; lang: pt; SAMIType: CC; }\r\n.PL { Name: Polish captions; lang: pl; SAMIType: CC; }\r\n.GB { Name: English (GB) captions; lang: en-GB; SAMIType: CC; }\r\n");
+      xmlElement5.AppendChild(xmlComment);
+
+      // Languages[0] gets no encoding. encodings[n] comes from Languages[n + 1], and the number in
+      // the text indexes encodings directly.
+      Encoding[] encodings = new Encoding[ClipboardNames.LanguageTable.Languages.Length - 1];
+      for (int index = 1; index < ClipboardNames.LanguageTable.Languages.Length; index++)
+      {
+        encodings[index - 1] = Encoding.GetEncoding(ClipboardNames.LanguageTable.Languages[index].dg);
+      }
+
+      uint elapsed = 0u;
+      DragHost.SyncWriter writer = new DragHost.SyncWriter(xmlElement4);
+      UTF8Encoding uTF8Encoding = new UTF8Encoding();
+      while (position < (long)unchecked(k.Length + k.Offset))
+      {
+        // Every block has a 16-byte header of type, size and two ignored ints. The next block
+        // starts size + 16 bytes on, whatever is read below.
+        j.BaseStream.Position = position;
+        uint blockType = unchecked((uint)j.ReadInt32());
+        uint blockSize = unchecked((uint)j.ReadInt32());
+        j.ReadInt32();
+        j.ReadInt32();
+        position += unchecked(blockSize + 16u);
+        uint marker = unchecked((uint)j.ReadInt32());
+        // A block opening with this value carries an extra sub-chunk. The sub-chunk is skipped by
+        // its own size, and the value after it is read as the marker instead.
+        if (marker == 1128877637u)
+        {
+          j.ReadInt32();
+          uint skipSize = unchecked((uint)j.ReadInt32());
+          j.BaseStream.Seek(unchecked(skipSize - 4u), SeekOrigin.Current);
+          marker = unchecked((uint)j.ReadInt32());
+        }
+        if (blockType == 0u)
+        {
+          // Type 0 blocks only advance the clock. Each division truncates in turn. With
+          // samplesPerBlock 28, a marker of 10080 gives 10080 / 36 = 280, then / 28 = 10, then *
+          // 64 = 640 samples.
+          elapsed = unchecked(marker / 36u / samplesPerBlock * 64u + elapsed);
+          continue;
+        }
+        if (blockType != 1u)
+        {
+          continue;
+        }
+        j.ReadInt32();
+        uint textLength = unchecked((uint)j.ReadInt32());
+        // Text claimed longer than the rest of the block is skipped rather than read into the next
+        // block.
+        if (textLength > position - j.BaseStream.Position)
+        {
+          continue;
+        }
+        byte[] bytes = j.ReadBytes(unchecked((int)textLength));
+        string text = uTF8Encoding.GetString(bytes, 0, bytes.Length);
+        // Splitting on '\r' alone leaves a '\n' at the start of the next piece. int.Parse accepts
+        // that leading white space on language lines.
+        string[] lines = text.Split(new char[] { '\r' }, StringSplitOptions.RemoveEmptyEntries);
+        if (lines.Length == 0)
+        {
+          continue;
+        }
+        int language = 0;
+        // A line that parses as an integer selects the language for the lines after it. Any other
+        // line is caption text for the current language, and text before any number goes to
+        // language 0.
+        foreach (string line in lines)
+        {
+          try
+          {
+            language = int.Parse(line);
+          }
+          catch (FormatException)
+          {
+            // Text for a language with no encoding is dropped.
+            if (language < 0 || language >= encodings.Length)
+            {
+              continue;
+            }
+            // Each byte of the code-page encoding becomes one char from 0 to 255, so the element
+            // holds that code page's bytes rather than the Unicode text.
+            byte[] encoded = encodings[language].GetBytes(line);
+            char[] chars = new char[encoded.Length];
+            for (int index = 0; index < encoded.Length; index++)
+            {
+              chars[index] = (char)encoded[index];
+            }
+            // Elapsed samples become rounded milliseconds: 640 samples at 32000 per second give
+            // 20.
+            writer.AddLine(language, new string(chars), (int)Math.Round(elapsed * 1000.0 / sampleRate));
+          }
+        }
+      }
+      writer.WriteSync();
+      xmlDocument.Save(i.BaseStream);
+    }
+
+    internal static void WriteStruct(BinaryWriter i, Headers.PackedHeader j)
+    {
+      byte[] array = new byte[checked(Marshal.SizeOf(typeof(Headers.PackedHeader)))];
+      GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
+      IntPtr ptr = gCHandle.AddrOfPinnedObject();
+      Marshal.StructureToPtr(j, ptr, fDeleteOld: true);
+      gCHandle.Free();
+      i.Write(array, 0, Marshal.SizeOf(typeof(Headers.PackedHeader)));
+    }
+
+    internal static int GetStructSize(Headers.PackedHeader i)
+    {
+      // The size comes from the type; the argument is never read.
+      return Marshal.SizeOf(typeof(Headers.PackedHeader));
+    }
+  }
+}

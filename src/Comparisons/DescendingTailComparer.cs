@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+using FileDragging;
+
+namespace Comparisons
+{
+    /// <summary>
+    /// Orders entries by the last four characters of the display path, descending; entries with a
+    /// path sort before entries without one.
+    /// </summary>
+    class DescendingTailComparer : IComparer<IndexEntry>
+    {
+        public int Compare(IndexEntry i, IndexEntry j)
+        {
+            string a = i.Resource.DisplayPath;
+            string b = j.Resource.DisplayPath;
+            if (a != null)
+            {
+                if (b != null)
+                {
+                    // Negating the ordinal-culture result reverses the order; a path shorter than
+                    // four characters makes Substring throw.
+                    return -string.Compare(a.Substring(a.Length - 4),
+                        b.Substring(b.Length - 4));
+                }
+                return -1;
+            }
+            if (b != null)
+            {
+                return 1;
+            }
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,81 @@
+namespace DragHost {
+    using System;
+    using System.ComponentModel;
+    using System.Drawing;
+    using System.Runtime.InteropServices;
+    using System.Threading;
+    using System.Windows.Forms;
+
+    /// <summary>
+    /// Runs DoDragDrop on its own thread so the drag loop does not block the caller.
+    /// </summary>
+    internal sealed class DragInitiator : UserControl {
+        public readonly Thread DragThread;
+        public Control Owner;
+        public global::FileDragging.FileDataObject Data;
+        public global::Ordering.DropEffectHandler Source;
+
+        public DragInitiator(global::FileDragging.FileDataObject i, Control j, global::Ordering.DropEffectHandler k) {
+            this.DragThread = new Thread(new ParameterizedThreadStart(DragInitiator.ThreadProc));
+            this.Owner = j;
+            this.Data = i;
+            this.Source = k;
+            bool l = false;
+            try {
+                // If Start throws, the finally block disposes the control, since no thread will
+                // ever use it.
+                this.DragThread.Start(this);
+                l = true;
+            } finally {
+                if (!(l)) {
+                    base.Dispose(true);
+                }
+            }
+        }
+
+        private void HandleGiveFeedback(Object i, System.Windows.Forms.GiveFeedbackEventArgs j) {
+        }
+
+        private void HandleQueryContinueDrag(Object i, System.Windows.Forms.QueryContinueDragEventArgs j) {
+            // Every query cancels the drag, so the drag ends at the first QueryContinueDrag event.
+            j.Action = DragAction.Cancel;
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        private bool IsDragging() {
+            return this.DragThread.IsAlive;
+        }
+
+        private void StartDrag() {
+            // The constructor has already started this thread, and a Thread can be started only
+            // once, so this call throws.
+            this.DragThread.Start(this);
+        }
+
+        private void AbortDrag() {
+            this.DragThread.Abort();
+        }
+
+        private void RunDrag() {
+            Console.WriteLine("Main");
+            // Adding to a new Container gives the control a site before it is shown on the drag
+            // thread.
+            new Container().Add(this);
+            this.AllowDrop = true;
+            this.QueryContinueDrag += new System.Windows.Forms.QueryContinueDragEventHandler(this.HandleQueryContinueDrag);
+            this.GiveFeedback += new System.Windows.Forms.GiveFeedbackEventHandler(this.HandleGiveFeedback);
+            this.Name = "";
+            this.Size = new Size(38, 17);
+            base.Text = "";
+            this.Show();
+            this.Visible = true;
+            // Blocks until the drag ends, which keeps the thread alive for IsDragging.
+            this.DoDragDrop(this.Data, DragDropEffects.Copy);
+            Console.WriteLine("Main ended");
+        }
+
+        private static void ThreadProc(Object i) {
+            ((DragInitiator)i).RunDrag();
+        }
+    }
+}

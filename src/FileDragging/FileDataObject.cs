@@ -1,0 +1,180 @@
+namespace FileDragging {
+    using ClipboardNames;
+    using H;
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Runtime.InteropServices;
+    using System.Windows.Forms;
+
+    /// <summary>
+    /// Data object for dragging archive entries out: temp paths are announced at construction and
+    /// files are written only when the FileDrop data is fetched.
+    /// </summary>
+    internal class FileDataObject : DataObject {
+        private bool extracted;
+        private Bigfile bigfile;
+        private readonly LinkedList<PendingFile> pendingFiles;
+        private bool convertAudio;
+        private bool convertImages;
+        private bool prefixHash;
+        private bool includeName;
+
+        public FileDataObject(Bigfile i, IEnumerable<IndexEntry> j, [MarshalAs(UnmanagedType.U1)] bool k, [MarshalAs(UnmanagedType.U1)] bool l, [MarshalAs(UnmanagedType.U1)] bool prefix, [MarshalAs(UnmanagedType.U1)] bool withName) : base() {
+            this.bigfile = i;
+            this.pendingFiles = new LinkedList<PendingFile>();
+            this.convertAudio = k;
+            this.convertImages = l;
+            this.prefixHash = prefix;
+            this.includeName = withName;
+
+            // An audio entry yields two pending files, the WAV and the SMI, while every other
+            // entry yields one.
+            foreach (IndexEntry entry in j) {
+                String[] names = this.GetFileNames(entry);
+                for (int n = 0; n < names.Length; n++) {
+                    PendingFile pending = default(PendingFile);
+                    pending.Source = entry;
+                    pending.TempPath = FileDataObject.GetTempFilePath(this.BuildFileName(entry, names[n]));
+                    this.pendingFiles.AddLast(pending);
+                }
+            }
+
+            String[] paths = new String[this.pendingFiles.Count];
+            int index = 0;
+            foreach (PendingFile pending in this.pendingFiles) {
+                paths[index] = pending.TempPath;
+                index = index + 1;
+            }
+
+            // The file paths are published up front, although the files do not exist until GetData
+            // runs.
+            this.SetData(DataFormats.FileDrop, paths);
+            this.SetData(ClipboardFormats.PreferredDropEffect, DragDropEffects.Copy);
+            this.SetData(ClipboardFormats.InShellDragLoop, 1);
+        }
+
+        public override void SetData(String i, Object j) {
+            base.SetData(i, j);
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        private bool IsInShellDragLoop() {
+            int i;
+            // Throws if the InShellDragLoop data is missing or is not an int.
+            if ((int)base.GetData(ClipboardFormats.InShellDragLoop) == 0) {
+                i = 0;
+            }
+            else {
+                i = 1;
+            }
+            return i != 0;
+        }
+
+        /// <summary>
+        /// Keeps the result inside the temp folder: a name that resolves outside it, for example
+        /// one containing "..", falls back to its bare file name.
+        /// </summary>
+        private static String GetTempFilePath(String name) {
+            String baseFolder = Path.GetFullPath(Path.GetTempPath());
+            if (!baseFolder.EndsWith(Path.DirectorySeparatorChar.ToString())) {
+                baseFolder = baseFolder + Path.DirectorySeparatorChar;
+            }
+            String full = Path.GetFullPath(Path.Combine(baseFolder, name));
+            if (!full.StartsWith(baseFolder, StringComparison.OrdinalIgnoreCase)) {
+                full = Path.Combine(baseFolder, Path.GetFileName(name));
+            }
+            return full;
+        }
+
+        private String BuildFileName(IndexEntry i, String j) {
+            String k = "";
+            String l = String.Format("{0:X8}", i.Hash);
+            // The hash prefix is added only when the name does not already start with it, since
+            // GetFileNames output comes back through here a second time.
+            if (!j.StartsWith(l) && this.prefixHash) {
+                k = k + l;
+            }
+            // With both options off the result is empty and the temp path is the temp folder
+            // itself.
+            if (this.includeName) {
+                if (k.Length != 0) {
+                    k = k + "#";
+                }
+                k = k + j;
+            }
+            return k;
+        }
+
+        private String[] GetFileNames(IndexEntry i) {
+            String[] j;
+            String[] k;
+            // Extension checks are case-sensitive, so ".MUL" and ".RAW" are copied raw.
+            if (this.convertAudio && i.Resource.B.EndsWith(".mul")) {
+                j = new String[2];
+                j[0] = this.BuildFileName(i, i.Resource.B.Replace(".mul", ".wav"));
+                j[1] = this.BuildFileName(i, i.Resource.B.Replace(".mul", ".smi"));
+                return j;
+            }
+            if (this.convertImages && i.Resource.B.EndsWith(".raw")) {
+                k = new String[1];
+                k[0] = this.BuildFileName(i, i.Resource.B.Replace(".raw", ".bmp"));
+                return k;
+            }
+            k = new String[1];
+            k[0] = this.BuildFileName(i, i.Resource.B);
+            return k;
+        }
+
+        public override object GetData(String i) {
+            Object jo = base.GetData(i);
+            // Extraction happens once, on the first FileDrop request made outside the shell drag
+            // loop; later requests return the same paths.
+            if (DataFormats.FileDrop.CompareTo(i) == 0 && !this.IsInShellDragLoop() && !this.extracted) {
+                foreach (PendingFile pending in this.pendingFiles) {
+                    IndexEntry entry = pending.Source;
+                    String path = pending.TempPath;
+                    using (FileStream output = new FileStream(path, FileMode.Create)) {
+                        using (BinaryWriter writer = new BinaryWriter((Stream)output)) {
+                            BinaryReader reader = this.bigfile.GetPartition((int)entry.Partition).da((ulong)entry.Offset);
+                            // The converter is chosen by the temp path's extension, so the
+                            // extension written by GetFileNames decides the conversion.
+                            if (path.EndsWith(".wav")) {
+                                global::Collation.e.B(writer, reader, entry);
+                            }
+                            else if (path.EndsWith(".bmp")) {
+                                global::Collation.e.A(writer, reader, entry);
+                            }
+                            else if (path.EndsWith(".smi")) {
+                                global::Collation.e.a(writer, reader, entry);
+                            }
+                            else {
+                                byte[] buffer = new byte[1048576];
+                                // Copies exactly Length bytes in chunks of up to 1 MiB; the length
+                                // is cast to int.
+                                int remaining = (int)entry.Length;
+                                while (remaining > 0) {
+                                    // A read of zero before Length is reached would loop forever,
+                                    // because remaining never drops.
+                                    int read = reader.Read(buffer, 0, remaining >= buffer.Length ? buffer.Length : remaining);
+                                    output.Write(buffer, 0, read);
+                                    remaining = remaining - read;
+                                }
+                            }
+                            reader.Close();
+                            writer.Close();
+                            output.Close();
+                        }
+                    }
+                }
+                this.extracted = true;
+            }
+            return jo;
+        }
+
+        public struct PendingFile {
+            public IndexEntry Source;
+            public String TempPath;
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+using FileDragging;
+
+namespace Weighting
+{
+    /// <summary>
+    /// Orders entries by language value, smallest first, using direct comparisons instead of
+    /// subtraction.
+    /// </summary>
+    class AscendingCComparer : IComparer<IndexEntry>
+    {
+        public int Compare(IndexEntry i, IndexEntry j)
+        {
+            uint a = i.Language;
+            uint b = j.Language;
+            if (a < b)
+            {
+                return -1;
+            }
+            else if (a > b)
+            {
+                return 1;
+            }
+            else
+            {
+                return 0;
+            }
+        }
+    }
+}
