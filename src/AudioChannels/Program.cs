@@ -617,7 +617,7 @@ namespace AudioChannels {
 			subItem.Text = entry.Length.ToString();
 			item.SubItems.Add(subItem);
 			subItem = new System.Windows.Forms.ListViewItem.ListViewSubItem();
-			subItem.Text = global::ClipboardNames.LanguageTable.Languages[(int)entry.Language].Name;
+			subItem.Text = global::ClipboardNames.LanguageTable.Languages[(int)entry.Language].Primary;
 			subItem.Font = this.fixedFont;
 			item.SubItems.Add(subItem);
 			subItem = new System.Windows.Forms.ListViewItem.ListViewSubItem();
@@ -671,7 +671,7 @@ namespace AudioChannels {
 			string text = "";
 			foreach (int index in this.listView.SelectedIndices) {
 				FileDragging.IndexEntry entry = this.visibleEntries[index];
-				this.bigfile.EntryIndex.Find(entry.Hash);
+				this.bigfile.EntryIndex.GetOrAddEntry(entry.Hash);
 				text += string.Format("{0:X8}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6:X8}\t{7}\t{8}\t{9:X8}\t{10:X8}" + System.Environment.NewLine, entry.Hash, entry.Resource.DisplayPath, entry.Partition, entry.Offset, entry.Length, entry.Language, 0u, entry.Resource.LanguageId, entry.AbsolutePosition(), entry.Tag, entry.ExtraValue);
 			}
 			if (text.Length != 0) {
@@ -724,7 +724,7 @@ namespace AudioChannels {
 					this.channelForm.Stop();
 					if (entry.Resource.DisplayPath.EndsWith(".mul")) {
 						try {
-							this.channelForm.Play(new global::Ordering.EntryReader(this.bigfile.GetPartition((int)entry.Partition).OpenAt((ulong)entry.Offset), entry));
+							this.channelForm.Play(new global::Ordering.EntryReader(this.bigfile.GetPartition((int)entry.Partition).OpenReader((ulong)entry.Offset), entry));
 						} catch (global::DirectSoundPlayback.InvalidFileException) {
 							this.channelForm.Stop();
 						}
@@ -800,7 +800,7 @@ namespace AudioChannels {
 					// The metadata folder is named after the game with colons turned into dots,
 					// since colons are not valid in folder names.
 					string folder = this.cbOpenGame.SelectedItem.ToString().Replace(":", ".") + "/";
-					this.bigfile.EntryIndex.Clear();
+					this.bigfile.EntryIndex.Reset();
 					this.bigfile.ExtraValues.Clear();
 					SetStatus("Loading file properties...");
 					this.bigfile.LoadFileNames(folder + "filenames.txt");

@@ -21,21 +21,11 @@ namespace Collation
     [FixedAddressValueType]
     internal static int UnloadGuard;
     [FixedAddressValueType]
-    internal static Markers.E.A CurrentState;
-    [FixedAddressValueType]
     internal static bool IsInitialized;
-    [FixedAddressValueType]
-    internal static Markers.E.A PendingState;
     [FixedAddressValueType]
     internal static int RegisteredCount;
     [FixedAddressValueType]
-    internal static Markers.E.A LastState;
-    [FixedAddressValueType]
-    internal static Markers.E.A SavedState;
-    [FixedAddressValueType]
     internal static uint BufferCapacity;
-    [FixedAddressValueType]
-    internal static Keys.c ObjectHandle;
 
     [FixedAddressValueType]
     internal unsafe static delegate*<void>* ThunkTable;
@@ -46,44 +36,32 @@ namespace Collation
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public extern static unsafe void* GetNativeHandle();
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public extern static void ReleaseHandle(int p0);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public extern static void Startup();
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public extern static void SetFlags(uint p0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public extern static void LogError(string p0, Exception p1);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public extern static void LogMessage(string p0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public extern static void Shutdown();
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public extern static void LogException(Exception p0, Exception p1);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public extern static void RegisterUnloadHandler(EventHandler p0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public extern static void DetachHandlers();
-
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public extern static unsafe int GetVersion(DragHost.a* p0);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public extern static unsafe void CopyWords(uint* p0, short* p1);
@@ -91,144 +69,31 @@ namespace Collation
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public extern static unsafe void CopyBuffer(short* p0, short* p1, uint p2);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public extern static unsafe void SetMemory(void* p0, int p1);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public extern static int GetErrorCode();
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public extern static unsafe int GetStatus(void* p0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public extern static unsafe int CompareBlocks(void* p0, void* p1);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public extern static unsafe int TransformBlock(void* p0, void* p1, int p2, void* p3);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public extern static unsafe ClipboardNames.F* BuildCrcTable(ClipboardNames.F* p0);
-
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public extern static unsafe void SetEntryFlag(ClipboardNames.F* p0, [MarshalAs(UnmanagedType.U1)] bool p1);
-
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public extern static unsafe int QueryInfo(void* p0, ClipboardNames.E* p1);
-
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public extern static unsafe void* AllocateBuffer(uint p0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public extern static unsafe F.a* CreateContext();
-
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public extern static unsafe int InitializeContext(F.a* p0, int p1);
-
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public extern static unsafe uint ComputeChecksum(byte* p0, uint p1, uint p2);
-
-    [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool IsUnset()
-    {
-      int num;
-      // Returns true for any cg other than uint.MaxValue.
-      if (cg == uint.MaxValue)
-      {
-        num = 0;
-      }
-      else
-      {
-        num = 1;
-      }
-      return unchecked((byte)num) != 0;
-    }
-
-    [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool IsOwnedByCurrent()
-    {
-      return (unchecked((byte)((cg == 1u) ? 1 : 0)) != 0);
-    }
-
-    [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool IsUnowned()
-    {
-      return (unchecked((byte)((cg == 0u) ? 1 : 0)) != 0);
-    }
-
-    [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool IsCaUnset()
-    {
-      int num;
-      if (ca == uint.MaxValue)
-      {
-        num = 0;
-      }
-      else
-      {
-        num = 1;
-      }
-      return unchecked((byte)num) != 0;
-    }
-
-    [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool IsIdle()
-    {
-      // Returns true when cg is uint.MaxValue or ca is not. Otherwise it returns true only when cg
-      // is neither 0 nor 1.
-      if (unchecked((byte)((cg != uint.MaxValue) ? 1 : 0)) == 0)
-      {
-        return true;
-      }
-      if (unchecked((byte)((ca != uint.MaxValue) ? 1 : 0)) != 0)
-      {
-        return true;
-      }
-      int num;
-      if (unchecked((byte)((cg == 1u) ? 1 : 0)) == 0 && unchecked((byte)((cg == 0u) ? 1 : 0)) == 0)
-      {
-        num = 1;
-      }
-      else
-      {
-        num = 0;
-      }
-      return unchecked((byte)num) != 0;
-    }
 
     internal static unsafe int ReleaseBlock(void* i)
     {
       GC.KeepAlive(2147483647);
       return 0;
-    }
-
-    [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool ShouldShutdown()
-    {
-      int num;
-      if (c() && !ai || (D() && !ak && cd == default(B)))
-      {
-        num = 1;
-      }
-      else
-      {
-        num = 0;
-      }
-      return unchecked((byte)num) != 0;
-    }
-
-    [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool IsReady()
-    {
-      return aj;
     }
 
     internal static void ResetRegisteredCount()
@@ -244,242 +109,6 @@ namespace Collation
     internal static void ClearInitialized()
     {
       IsInitialized = false;
-    }
-
-    internal static void ResetLastState()
-    {
-      LastState = default(Markers.E.A);
-    }
-
-    internal static void ResetPendingState()
-    {
-      PendingState = default(Markers.E.A);
-    }
-
-    internal static void ResetSavedState()
-    {
-      SavedState = default(Markers.E.A);
-    }
-
-    internal static void ResetCurrentState()
-    {
-      CurrentState = default(Markers.E.A);
-    }
-
-    internal unsafe static void OnInitializeFailed(Keys.B* i)
-    {
-      SetHandleTarget((Markers.C*)i, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-      hu();
-    }
-
-    [DebuggerStepThrough]
-    internal unsafe static void OnRegisterUnloadFailed(Keys.B* i)
-    {
-      // The message is set first, so a failure during registration is reported with it.
-      SetHandleTarget((Markers.C*)i, "The C++ module failed to load during registration for the unload events.\n");
-      RegisterUnloadHandler(new System.EventHandler(OnDomainUnload));
-    }
-
-    internal static void FinishUnload()
-    {
-      ja();
-    }
-
-    internal unsafe static int Unload(void* i)
-    {
-      iz();
-      ai = false;
-      // au ensures DetachHandlers and the clearing of cd happen only once per registration.
-      if (au)
-      {
-        DetachHandlers();
-        cd = default(B);
-        au = false;
-      }
-      ak = false;
-      return 0;
-    }
-
-    [PrePrepareMethod, ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-    internal static void OnDomainUnload(object i, System.EventArgs j)
-    {
-      // The body runs at most once, and only when handlers were registered; the first caller to
-      // swap UnloadGuard to 1 wins. The caller that brings al to zero also runs ig.
-      if (unchecked((RegisteredCount != 0) && (Interlocked.Exchange(ref UnloadGuard, 1) == 0)))
-      {
-        bool flag = Interlocked.Decrement(ref al) == 0;
-        ja();
-        if (unchecked((byte)(flag ? 1 : 0)) != 0)
-        {
-          ig();
-        }
-      }
-    }
-
-    [DebuggerStepThrough, ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-    internal unsafe static void OnUnloadFailure(Keys.B* i, Exception j)
-    {
-      try
-      {
-        bool flag = Interlocked.Decrement(ref al) == 0;
-        FinishUnload();
-        if (unchecked((byte)(flag ? 1 : 0)) != 0)
-        {
-          ig();
-        }
-      }
-      catch (Exception exception1)
-      {
-        LogException(j, exception1);
-      }
-    }
-
-    [DebuggerStepThrough, ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-    internal unsafe static void SafeInvoke(Keys.B* i)
-    {
-      // flag records whether al was incremented, so a failure undoes the count only in that case.
-      bool flag = false;
-      RuntimeHelpers.PrepareConstrainedRegions();
-      try
-      {
-        SetHandleTarget((Markers.C*)i, "The C++ module failed to load.\n");
-        // Incrementing in the finally of an empty try keeps a thread abort from landing between
-        // the increment and setting flag.
-        RuntimeHelpers.PrepareConstrainedRegions();
-        try
-        {
-        }
-        finally
-        {
-          Interlocked.Increment(ref al);
-          flag = true;
-        }
-        D(i);
-      }
-      catch (Exception exception1)
-      {
-        if (flag)
-        {
-          OnUnloadFailure(i, exception1);
-        }
-        // The message logged is the text last stored by SetHandleTarget, which names the step that
-        // failed.
-        LogError(GetHandleTarget((Markers.C*)i), exception1);
-      }
-    }
-
-    internal unsafe static Keys.B* Wrap(Keys.B* i)
-    {
-      AllocHandle((Markers.C*)i);
-      return i;
-    }
-
-    internal unsafe static void ReleaseWrapped(Keys.B* i)
-    {
-      FreeGcHandle((Markers.C*)i);
-    }
-
-    [DebuggerStepThrough]
-    internal unsafe static Markers.C* AllocHandle(Markers.C* i)
-    {
-      // The handle starts with no target. Its int value is kept in the first four bytes at i,
-      // where the other handle helpers read it back.
-      GCHandle gCHandle = GCHandle.Alloc(null);
-      *((int*)i) = GCHandle.ToIntPtr(gCHandle).ToInt32();
-      return i;
-    }
-
-    [DebuggerStepThrough]
-    internal unsafe static void FreeGcHandle(Markers.C* i)
-    {
-      IntPtr intPtr = new IntPtr(*((int*)i));
-      GCHandle gCHandle = (GCHandle)intPtr;
-      gCHandle.Free();
-      *((int*)i) = 0;
-    }
-
-    [DebuggerStepThrough]
-    internal unsafe static Markers.C* SetHandleTarget(Markers.C* i, string j)
-    {
-      IntPtr intPtr = new IntPtr(*((int*)i));
-      GCHandle gCHandle = (GCHandle)intPtr;
-      gCHandle.Target = j;
-      return i;
-    }
-
-    internal unsafe static string GetHandleTarget(Markers.C* i)
-    {
-      IntPtr intPtr = new IntPtr(*((int*)i));
-      GCHandle gCHandle = (GCHandle)intPtr;
-      return ((string)gCHandle.Target);
-    }
-
-    internal unsafe static void RegisterCallback()
-    {
-      a((delegate*<void>)&iu);
-    }
-
-    [DebuggerStepThrough]
-    [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool EnsureLoaded()
-    {
-      // ii runs only when ch() reports false, and ch() is checked again afterwards.
-      if (!ch())
-      {
-        ii();
-      }
-      return ch();
-    }
-
-    [DebuggerStepThrough]
-    internal unsafe static int InitializeTableA()
-    {
-      bool flag = true;
-      int num = 0;
-      if (EnsureLoaded() == flag)
-      {
-        IntPtr utf16 = Marshal.AllocHGlobal(128);
-        be = (delegate* <void>*)utf16.ToPointer();
-        bd = be;
-        bc = ((uint)32);
-        num = 1;
-      }
-      return num;
-    }
-
-    [DebuggerStepThrough]
-    internal unsafe static int InitializeBuffers()
-    {
-      // Unlike InitializeTableA, this returns 1 even when loading fails, leaving the table unset.
-      bool flag = true;
-      if (EnsureLoaded() == flag)
-      {
-        IntPtr utf16 = Marshal.AllocHGlobal(128);
-        ThunkTable = (delegate* <void>*)utf16.ToPointer();
-        ThunkTableCurrent = ThunkTable;
-        BufferCapacity = ((uint)32);
-      }
-      return 1;
-    }
-
-    [DebuggerStepThrough]
-    internal unsafe static void SetObjectHandle(Keys.c* i, object j)
-    {
-      *((int*)i) = 0;
-      a(i, j);
-    }
-
-    [DebuggerStepThrough]
-    internal unsafe static ValueType GetObjectHandle(Keys.c* i)
-    {
-      // A stored 0 means no handle and gives null.
-      uint num = unchecked((uint)(*((int*)i)));
-      if (unchecked(num != 0))
-      {
-        IntPtr value = new IntPtr(num);
-        return (GCHandle.FromIntPtr(value).Target as ValueType);
-      }
-      return null;
     }
 
     [DebuggerStepThrough]
@@ -501,7 +130,7 @@ namespace Collation
     /// Fills 256 entries of an MSB-first CRC-32 table with the polynomial 0x04C11DB7 (79764919). i
     /// must have room for 256 uints. Example: table[0] is 0 and table[1] is 0x04C11DB7.
     /// </summary>
-    internal unsafe static F.F* BuildCrcTable(F.F* i)
+    internal unsafe static uint* BuildCrcTable(uint* i)
     {
       uint* table = (uint*)i;
       for (uint index = 0u; index < 256u; index++)
@@ -773,7 +402,7 @@ namespace Collation
       Encoding[] encodings = new Encoding[ClipboardNames.LanguageTable.Languages.Length - 1];
       for (int index = 1; index < ClipboardNames.LanguageTable.Languages.Length; index++)
       {
-        encodings[index - 1] = Encoding.GetEncoding(ClipboardNames.LanguageTable.Languages[index].dg);
+        encodings[index - 1] = Encoding.GetEncoding(ClipboardNames.LanguageTable.Languages[index].Rank);
       }
 
       uint elapsed = 0u;
@@ -861,6 +490,16 @@ namespace Collation
       }
       writer.WriteSync();
       xmlDocument.Save(i.BaseStream);
+    }
+
+    internal static uint HashFileName(string i)
+    {
+      throw new NotImplementedException();
+    }
+
+    internal static void WriteWave(BinaryWriter i, BinaryReader j, FileDragging.IndexEntry k)
+    {
+      throw new NotImplementedException();
     }
 
     internal static void WriteStruct(BinaryWriter i, Headers.PackedHeader j)

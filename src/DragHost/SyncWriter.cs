@@ -51,7 +51,7 @@ namespace DragHost {
                     XmlElement paragraph = this.RootNode.OwnerDocument.CreateElement("P");
                     // The class index is shifted by one when looking up the language name; a key
                     // of -1 maps to the first table entry.
-                    paragraph.SetAttribute("Class", LanguageTable.Languages[pair.Key + 1].Name);
+                    paragraph.SetAttribute("Class", LanguageTable.Languages[pair.Key + 1].Primary);
                     LinkedList<String> lines = pair.Value;
                     int count = lines.Count;
                     int written = 0;

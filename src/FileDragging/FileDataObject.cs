@@ -110,19 +110,19 @@ namespace FileDragging {
             String[] j;
             String[] k;
             // Extension checks are case-sensitive, so ".MUL" and ".RAW" are copied raw.
-            if (this.convertAudio && i.Resource.B.EndsWith(".mul")) {
+            if (this.convertAudio && i.Resource.DisplayPath.EndsWith(".mul")) {
                 j = new String[2];
-                j[0] = this.BuildFileName(i, i.Resource.B.Replace(".mul", ".wav"));
-                j[1] = this.BuildFileName(i, i.Resource.B.Replace(".mul", ".smi"));
+                j[0] = this.BuildFileName(i, i.Resource.DisplayPath.Replace(".mul", ".wav"));
+                j[1] = this.BuildFileName(i, i.Resource.DisplayPath.Replace(".mul", ".smi"));
                 return j;
             }
-            if (this.convertImages && i.Resource.B.EndsWith(".raw")) {
+            if (this.convertImages && i.Resource.DisplayPath.EndsWith(".raw")) {
                 k = new String[1];
-                k[0] = this.BuildFileName(i, i.Resource.B.Replace(".raw", ".bmp"));
+                k[0] = this.BuildFileName(i, i.Resource.DisplayPath.Replace(".raw", ".bmp"));
                 return k;
             }
             k = new String[1];
-            k[0] = this.BuildFileName(i, i.Resource.B);
+            k[0] = this.BuildFileName(i, i.Resource.DisplayPath);
             return k;
         }
 
@@ -136,17 +136,17 @@ namespace FileDragging {
                     String path = pending.TempPath;
                     using (FileStream output = new FileStream(path, FileMode.Create)) {
                         using (BinaryWriter writer = new BinaryWriter((Stream)output)) {
-                            BinaryReader reader = this.bigfile.GetPartition((int)entry.Partition).da((ulong)entry.Offset);
+                            BinaryReader reader = this.bigfile.GetPartition((int)entry.Partition).OpenReader((ulong)entry.Offset);
                             // The converter is chosen by the temp path's extension, so the
                             // extension written by GetFileNames decides the conversion.
                             if (path.EndsWith(".wav")) {
-                                global::Collation.e.B(writer, reader, entry);
+                                global::Collation.SamiExtractor.WriteWave(writer, reader, entry);
                             }
                             else if (path.EndsWith(".bmp")) {
-                                global::Collation.e.A(writer, reader, entry);
+                                global::Collation.SamiExtractor.WriteBitmap(writer, reader, entry);
                             }
                             else if (path.EndsWith(".smi")) {
-                                global::Collation.e.a(writer, reader, entry);
+                                global::Collation.SamiExtractor.ConvertSubtitles(writer, reader, entry);
                             }
                             else {
                                 byte[] buffer = new byte[1048576];

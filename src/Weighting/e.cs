@@ -126,8 +126,8 @@
     public uint Partition; // bigfile index, [ul]
     public uint Offset; // offset into bigfile, [ul]
     public uint Language; // own language
-    public ValueType Tag;
-    public ValueType ExtraValue;
+    public uint? Tag;
+    public uint? ExtraValue;
 
     public ulong AbsolutePosition() // combined offset
     { 
@@ -513,7 +513,7 @@
         if (line != null)
         do
         {
-          uint hash = Collation.e.A(line);
+          uint hash = Collation.SamiExtractor.HashFileName(line);
           EntryIndex.GetOrAddEntry(hash).FileName = line;
           line = reader.ReadLine();
         } while (line != null);
@@ -810,7 +810,7 @@
         uint offset = (uint)(Entries.Count * 20 + 0x7ff & ~0x7ff);
         uint freeLength = 0;
 
-        Collation.e.A(sorted, newEntry.Length, ref partition, ref offset, ref freeLength);
+        Collation.SamiExtractor.FindGapOffset(sorted, newEntry.Length, ref partition, ref offset, ref freeLength);
 
         newEntry.Resource = EntryIndex.GetOrAddEntry(newEntry.Hash);
         newEntry.Offset = offset;
@@ -868,13 +868,13 @@
           while (true)
           {
             Console.WriteLine("maximumLength = {0}", maximumLength);
-            IndexEntry candidate = Collation.e.A(sorted, maximumLength);
+            IndexEntry candidate = Collation.SamiExtractor.FindFloorEntry(sorted, maximumLength);
 
             if (candidate != null)
             {
               uint partition = 0, offset = (uint)(Entries.Count * 20 + 0x7ff & ~0x7ff);
 
-              Collation.e.A(sorted, candidate.Length, ref partition, ref offset, ref freeLength);
+              Collation.SamiExtractor.FindGapOffset(sorted, candidate.Length, ref partition, ref offset, ref freeLength);
 
               // can't relocate item closer than what we have currently
               uint currentPartition = candidate.Partition;

@@ -1,0 +1,45 @@
+using System;
+using System.Windows.Forms;
+
+namespace AudioChannels {
+	public partial class MainForm : Form {
+		[STAThread]
+		private static void Main() {
+			Application.EnableVisualStyles();
+			Application.Run(new MainForm());
+		}
+		public MainForm() {
+			this.bigfile = new H.Bigfile();
+			this.visibleEntries = new System.Collections.Generic.List<FileDragging.IndexEntry>();
+			this.channelForm = new ChannelForm();
+			this.comparer = new global::FileDragging.AscendingCnComparer();
+			this.fixedFont = new System.Drawing.Font(System.Drawing.FontFamily.GenericMonospace, 8.25f);
+			InitializeComponent();
+		}
+		private void MainForm_Load(object sender, System.EventArgs e) {
+			// Item n stands for language n and file type n, as MatchesFilter reads them.
+			foreach (global::Keys.RecordKey language in global::ClipboardNames.LanguageTable.Languages) {
+				this.lbLanguages.Items.Add(language.Secondary);
+			}
+			foreach (global::Headers.TextKey type in global::Weighting.FileTypeTable.Types) {
+				this.lbExtensions.Items.Add(type.Alias);
+			}
+			for (int index = 0; index < this.lbLanguages.Items.Count; index++) {
+				this.lbLanguages.SetSelected(index, true);
+			}
+			for (int index = 0; index < this.lbExtensions.Items.Count; index++) {
+				this.lbExtensions.SetSelected(index, true);
+			}
+			UpdateLanguageMask();
+		}
+		private void btnVerify_Click(object sender, System.EventArgs e) {
+			throw new System.NotImplementedException();
+		}
+		private void linkLabel_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e) {
+			throw new System.NotImplementedException();
+		}
+		private void cbShowConsole_CheckedChanged(object sender, System.EventArgs e) {
+			throw new System.NotImplementedException();
+		}
+	}
+}
