@@ -32,8 +32,25 @@ namespace AudioChannels {
 			}
 			UpdateLanguageMask();
 		}
-		private void btnVerify_Click(object sender, System.EventArgs e) {
-			throw new System.NotImplementedException();
+		private unsafe void btnVerify_Click(object sender, System.EventArgs e) {
+			SetStatus("Verifying CRC32s...");
+			byte[] buffer = new byte[1048576];
+			foreach (FileDragging.IndexEntry entry in this.bigfile.Entries) {
+				System.IO.BinaryReader reader = this.bigfile.GetPartition((int)entry.Partition).OpenReader((ulong)entry.Offset);
+				uint crc = uint.MaxValue;
+				uint remaining = entry.Length;
+				int read;
+				while (remaining != 0 && (read = reader.Read(buffer, 0, (int)System.Math.Min(remaining, (uint)buffer.Length))) != 0) {
+					fixed (byte* data = buffer) {
+						crc = global::Collation.SamiExtractor.ComputeChecksum(data, (uint)read, crc);
+					}
+					remaining -= (uint)read;
+				}
+				reader.Close();
+				entry.Tag = ~crc;
+			}
+			this.listView.Refresh();
+			RestartStatusTimer();
 		}
 		private void linkLabel_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e) {
 			throw new System.NotImplementedException();

@@ -87,8 +87,31 @@ namespace Collation
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public extern static unsafe void* AllocateBuffer(uint p0);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public extern static unsafe uint ComputeChecksum(byte* p0, uint p1, uint p2);
+    /// <summary>
+    /// The CRC table that BuildCrcTable fills, run by ComputeChecksum.
+    /// </summary>
+    internal static readonly uint[] CrcTable = new uint[256];
+
+    unsafe static SamiExtractor()
+    {
+      fixed (uint* table = CrcTable)
+      {
+        BuildCrcTable(table);
+      }
+    }
+
+    /// <summary>
+    /// Runs p1 bytes at p0 through the MSB-first CRC table, starting from p2; the caller starts
+    /// with 0xFFFFFFFF and complements the result.
+    /// </summary>
+    public static unsafe uint ComputeChecksum(byte* p0, uint p1, uint p2)
+    {
+      for (uint index = 0u; index < p1; index++)
+      {
+        p2 = CrcTable[(p2 >> 24) ^ p0[index]] ^ (p2 << 8);
+      }
+      return p2;
+    }
 
     internal static unsafe int ReleaseBlock(void* i)
     {
@@ -492,9 +515,21 @@ namespace Collation
       xmlDocument.Save(i.BaseStream);
     }
 
-    internal static uint HashFileName(string i)
+    /// <summary>
+    /// The hash of a file name: the CRC-32 of its bytes lower-cased, started at 0xFFFFFFFF and
+    /// complemented.
+    /// </summary>
+    internal unsafe static uint HashFileName(string i)
     {
-      throw new NotImplementedException();
+      byte[] bytes = Encoding.ASCII.GetBytes(i);
+      for (int index = 0; index < bytes.Length; index++)
+      {
+        bytes[index] = unchecked((byte)ToLowerAscii(unchecked((sbyte)bytes[index])));
+      }
+      fixed (byte* data = bytes)
+      {
+        return ~ComputeChecksum(data, (uint)bytes.Length, uint.MaxValue);
+      }
     }
 
     internal static void WriteWave(BinaryWriter i, BinaryReader j, FileDragging.IndexEntry k)
