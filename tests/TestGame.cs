@@ -92,6 +92,10 @@ namespace AudioChannels.Tests
     public H.Bigfile Load()
     {
       var bigfile = new H.Bigfile { DataDirectory = GameDir };
+      string meta = Game.Replace(":", ".") + "/";
+      bigfile.LoadFileNames(meta + "filenames.txt");
+      bigfile.LoadDescriptions(meta + "filetypes.txt");
+      bigfile.LoadExtraValues(meta + "filecrc32.txt");
       bigfile.LoadEntries();
       return bigfile;
     }

@@ -1,9 +1,24 @@
 namespace AudioChannels {
     using System;
+    using System.Drawing;
 
     public partial class AnglePositioner {
-        private void HandleMouseMove(Object i, System.Windows.Forms.MouseEventArgs j) {
-            throw new NotImplementedException();
+        /// <summary>
+        /// Moves the dragged point to the mouse in unit coordinates, snapped to the default points
+        /// while FineMode is on, and reports it so that its channel plays alone.
+        /// </summary>
+        private unsafe void HandleMouseMove(Object i, System.Windows.Forms.MouseEventArgs j) {
+            int k = this.SelectedIndex;
+            if (k >= 0) {
+                float x = (j.X - this.CenterX) / this.Scale;
+                float y = (this.CenterY - j.Y) / this.Scale;
+                if (this.FineMode && !this.SnapPoint(&x, &y, 0.7071f, 0.7071f) && !this.SnapPoint(&x, &y, 1f, 0f)) {
+                    this.SnapPoint(&x, &y, 0.3827f, 0.9239f);
+                }
+                this.Positions[k] = new PointF(x, y);
+                this.Invalidate();
+                this.RaiseIndexChanged(k);
+            }
         }
     }
 }

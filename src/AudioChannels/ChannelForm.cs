@@ -114,6 +114,8 @@ namespace AudioChannels {
 			SizeGripStyle = SizeGripStyle.Hide;
 			Text = "Audio channels";
 			TopMost = true;
+			// The form sees key '1' first, whichever of its controls has the focus.
+			KeyPreview = true;
 			KeyPress += new KeyPressEventHandler(this.ChannelForm_KeyPress);
 			Load += new EventHandler(this.ChannelForm_Load);
 			statusStrip.ResumeLayout(false);
@@ -123,6 +125,7 @@ namespace AudioChannels {
 		}
 
 		private void btnOk_Click(object sender, EventArgs e) {
+			Stop();
 			Hide();
 		}
 

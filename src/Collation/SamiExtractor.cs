@@ -63,11 +63,56 @@ namespace Collation
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public extern static void DetachHandlers();
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public extern static unsafe void CopyWords(uint* p0, short* p1);
+    /// <summary>
+    /// The IMA ADPCM step sizes for step indexes 0 to 88, and the change of step index per code.
+    /// </summary>
+    internal static readonly int[] StepTable = { 7, 8, 9, 10, 11, 12, 13, 14, 16, 17, 19, 21, 23, 25, 28, 31, 34, 37, 41, 45, 50, 55, 60, 66, 73, 80, 88, 97, 107, 118, 130, 143, 157, 173, 190, 209, 230, 253, 279, 307, 337, 371, 408, 449, 494, 544, 598, 658, 724, 796, 876, 963, 1060, 1166, 1282, 1411, 1552, 1707, 1878, 2066, 2272, 2499, 2749, 3024, 3327, 3660, 4026, 4428, 4871, 5358, 5894, 6484, 7132, 7845, 8630, 9493, 10442, 11487, 12635, 13899, 15289, 16818, 18500, 20350, 22385, 24623, 27086, 29794, 32767 };
+    internal static readonly int[] IndexTable = { -1, -1, -1, -1, 2, 4, 6, 8, -1, -1, -1, -1, 2, 4, 6, 8 };
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public extern static unsafe void CopyBuffer(short* p0, short* p1, uint p2);
+    /// <summary>
+    /// Decodes one 36-byte ADPCM frame at p0 into 64 samples at p1: the header's int16 sample, then
+    /// the 4-bit codes low nibble first, skipping the first, each expanded from the header's step
+    /// index.
+    /// </summary>
+    public static unsafe void CopyWords(uint* p0, short* p1)
+    {
+      byte* frame = (byte*)p0;
+      int sample = *(short*)frame;
+      int index = Math.Min((int)frame[2], 88);
+      p1[0] = (short)sample;
+      for (int n = 1; n < 64; n++)
+      {
+        int code = frame[4 + n / 2] >> ((n & 1) << 2) & 15;
+        int step = StepTable[index];
+        int diff = step >> 3;
+        if ((code & 4) != 0)
+        {
+          diff += step;
+        }
+        if ((code & 2) != 0)
+        {
+          diff += step >> 1;
+        }
+        if ((code & 1) != 0)
+        {
+          diff += step >> 2;
+        }
+        sample = Math.Max(-32768, Math.Min(32767, (code & 8) != 0 ? sample - diff : sample + diff));
+        index = Math.Max(0, Math.Min(88, index + IndexTable[code]));
+        p1[n] = (short)sample;
+      }
+    }
+
+    /// <summary>
+    /// Lays one channel's 64 samples at p1 into the interleaved output at p0, p2 channels apart.
+    /// </summary>
+    public static unsafe void CopyBuffer(short* p0, short* p1, uint p2)
+    {
+      for (uint n = 0u; n < 64u; n++)
+      {
+        p0[n * p2] = p1[n];
+      }
+    }
 
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public extern static unsafe void SetMemory(void* p0, int p1);
@@ -532,9 +577,104 @@ namespace Collation
       }
     }
 
-    internal static void WriteWave(BinaryWriter i, BinaryReader j, FileDragging.IndexEntry k)
+    /// <summary>
+    /// Reads the next audio block (type 0) from position j on, before k: its data, every channel's
+    /// part in turn. j moves past the block; null when no audio block is left.
+    /// </summary>
+    internal static byte[] ReadAudioBlock(BinaryReader i, ref long j, long k)
     {
-      throw new NotImplementedException();
+      while (j < k)
+      {
+        // A block is type, size and two ints, then size bytes; audio has a 16-byte sub-header
+        // that starts with the data size.
+        i.BaseStream.Position = j;
+        uint blockType = unchecked((uint)i.ReadInt32());
+        uint blockSize = unchecked((uint)i.ReadInt32());
+        j += blockSize + 16L;
+        if (blockType == 0u)
+        {
+          i.BaseStream.Position += 8L;
+          int dataSize = i.ReadInt32();
+          i.BaseStream.Position += 12L;
+          return i.ReadBytes(dataSize);
+        }
+      }
+      return null;
+    }
+
+    /// <summary>
+    /// Decodes channel k of an audio block i of j channels into l, one sample every m shorts.
+    /// </summary>
+    internal unsafe static void DecodeChannel(byte[] i, uint j, uint k, short* l, uint m)
+    {
+      uint part = (uint)i.Length / j;
+      short* samples = stackalloc short[64];
+      fixed (byte* data = i)
+      {
+        for (uint frame = 0u; frame < part / 36u; frame++)
+        {
+          CopyWords((uint*)(data + k * part + frame * 36u), samples);
+          CopyBuffer(l + frame * 64u * m, samples, m);
+        }
+      }
+    }
+
+    /// <summary>
+    /// Writes the .mul entry k, with the reader at its start and the writer at 0, as a
+    /// WAVE_FORMAT_EXTENSIBLE .wav: the header, then each audio block's channels interleaved as
+    /// 16-bit samples.
+    /// </summary>
+    internal unsafe static void WriteWave(BinaryWriter i, BinaryReader j, FileDragging.IndexEntry k)
+    {
+      uint sampleRate = unchecked((uint)j.ReadInt32());
+      j.ReadInt32();
+      j.ReadInt32();
+      uint channels = unchecked((uint)j.ReadInt32());
+      Headers.PackedHeader header = new Headers.PackedHeader();
+      i.BaseStream.Position = GetStructSize(header);
+      uint dataSize = 0u;
+      long position = k.Offset + 2048L;
+      byte[] block;
+      while ((block = ReadAudioBlock(j, ref position, (long)k.Offset + k.Length)) != null)
+      {
+        short[] output = new short[(uint)block.Length / channels / 36u * 64u * channels];
+        fixed (short* pcm = output)
+        {
+          for (uint channel = 0u; channel < channels; channel++)
+          {
+            DecodeChannel(block, channels, channel, pcm + channel, channels);
+          }
+        }
+        byte[] bytes = new byte[output.Length * 2];
+        Buffer.BlockCopy(output, 0, bytes, 0, bytes.Length);
+        i.Write(bytes);
+        dataSize += (uint)bytes.Length;
+      }
+      // The fields in order: "RIFF", size, "WAVE", "fmt ", 40, WAVE_FORMAT_EXTENSIBLE, channels,
+      // rate, bytes per second, block align, bits, 22, valid bits, channel mask, the PCM
+      // sub-format GUID, "data", data size.
+      header.ChunkId = 0x46464952u;
+      header.ChunkSize = (uint)GetStructSize(header) - 8u + dataSize;
+      header.FormatTag = 0x45564157u;
+      header.Channels = 0x20746D66u;
+      header.SampleRate = 40u;
+      header.BitsPerSample = 0xFFFE;
+      header.BlockAlign = (ushort)channels;
+      header.ByteRate = sampleRate;
+      header.DataOffset = sampleRate * channels * 2u;
+      header.Width = (ushort)(channels * 2u);
+      header.Height = 16;
+      header.Planes = 22;
+      header.BitCount = 16;
+      header.Compression = (1u << (int)channels) - 1u;
+      header.ImageSize = 0x00000001u;
+      header.MediaWriter = 0x00100000u;
+      header.YPelsPerMeter = 0xAA000080u;
+      header.ColorsUsed = 0x719B3800u;
+      header.ColorsImportant = 0x61746164u;
+      header.Reserved = dataSize;
+      i.BaseStream.Position = 0L;
+      WriteStruct(i, header);
     }
 
     internal static void WriteStruct(BinaryWriter i, Headers.PackedHeader j)
