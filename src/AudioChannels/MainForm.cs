@@ -3,6 +3,7 @@ using System.Windows.Forms;
 
 namespace AudioChannels {
 	public partial class MainForm : Form {
+		private readonly System.IO.TextWriter console = System.Console.Out;
 		[STAThread]
 		private static void Main() {
 			Application.EnableVisualStyles();
@@ -53,10 +54,20 @@ namespace AudioChannels {
 			RestartStatusTimer();
 		}
 		private void linkLabel_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e) {
-			throw new System.NotImplementedException();
+			// The web address the label shows, opened by the system's URL opener.
+			string text = this.linkLabel.Text;
+			int start = text.IndexOf("http://");
+			string address = text.Substring(start, text.IndexOf(' ', start) - start);
+			try {
+				System.Diagnostics.Process.Start(address);
+			} catch (System.ComponentModel.Win32Exception) {
+				// Mono starts no opener for a web address by itself; xdg-open is the freedesktop one.
+				System.Diagnostics.Process.Start("xdg-open", address);
+			}
 		}
 		private void cbShowConsole_CheckedChanged(object sender, System.EventArgs e) {
-			throw new System.NotImplementedException();
+			// Unchecked, the debug lines go nowhere.
+			System.Console.SetOut(this.cbShowConsole.Checked ? this.console : System.IO.TextWriter.Null);
 		}
 	}
 }

@@ -440,11 +440,13 @@ namespace AudioChannels {
 			SetStatus("listView_QueryContinueDrag");
 			if (e.EscapePressed) {
 				e.Action = System.Windows.Forms.DragAction.Cancel;
-			} else if (e.KeyState == 0) {
-				// Setting the shell's in-drag-loop format to 0 on button release tells the shell
+			} else if (e.Action == System.Windows.Forms.DragAction.Drop) {
+				// The action comes as Drop once the button is released (Mono's KeyState holds only
+				// the modifier keys). Setting the shell's in-drag-loop format to 0 tells the shell
 				// the drag loop is over, so drop targets can ask for the file contents only after
-				// this point.
+				// this point; the files are written now for targets that took the names earlier.
 				this.dragData.SetData(global::ClipboardNames.ClipboardFormats.InShellDragLoop, 0);
+				this.dragData.GetData(System.Windows.Forms.DataFormats.FileDrop);
 				e.Action = System.Windows.Forms.DragAction.Drop;
 			} else {
 				e.Action = System.Windows.Forms.DragAction.Continue;
@@ -506,7 +508,9 @@ namespace AudioChannels {
 		private void listView_DragDrop(object sender, System.Windows.Forms.DragEventArgs e) {
 			SetStatus("listView_DragDrop");
 			if (e.Data.GetDataPresent("FileName")) {
-				string[] files = (string[])e.Data.GetData("FileName");
+				// Windows hands the name over as a string[], Mono as a string.
+				object data = e.Data.GetData("FileName");
+				string[] files = data as string[] ?? new string[] { (string)data };
 				foreach (string file in files) {
 					System.Console.WriteLine(file);
 				}

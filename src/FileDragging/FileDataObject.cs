@@ -35,7 +35,7 @@ namespace FileDragging {
                 for (int n = 0; n < names.Length; n++) {
                     PendingFile pending = default(PendingFile);
                     pending.Source = entry;
-                    pending.TempPath = FileDataObject.GetTempFilePath(this.BuildFileName(entry, names[n]));
+                    pending.TempPath = FileDataObject.GetTempFilePath(names[n]);
                     this.pendingFiles.AddLast(pending);
                 }
             }
@@ -90,8 +90,8 @@ namespace FileDragging {
         private String BuildFileName(IndexEntry i, String j) {
             String k = "";
             String l = String.Format("{0:X8}", i.Hash);
-            // The hash prefix is added only when the name does not already start with it, since
-            // GetFileNames output comes back through here a second time.
+            // The hash prefix is added only when the name does not already start with it, as the
+            // name of an entry without a known file name does.
             if (!j.StartsWith(l) && this.prefixHash) {
                 k = k + l;
             }
