@@ -32,7 +32,6 @@ namespace Headers
           byte[] bytes = new byte[pcm.Length * 2];
           Buffer.BlockCopy(pcm, 0, bytes, 0, bytes.Length);
           buffers.Enqueue(bytes);
-          headOffset = 0;
           continue;
         }
         byte[] head = buffers.Peek();

@@ -16,14 +16,13 @@ namespace Microsoft.DirectX {
 }
 
 namespace Microsoft.DirectX.DirectSound {
-	public enum CooperativeLevel { Normal = 1, Priority = 2 }
+	public enum CooperativeLevel { Priority = 2 }
 	public enum WaveFormatTag : short { Pcm = 1 }
 	public enum LockFlag { None = 0 }
-	public enum BufferPlayFlags { Default = 0, Looping = 1 }
+	public enum BufferPlayFlags { Looping = 1 }
 
 	public class Device {
-		public CooperativeLevel Level;
-		public void SetCooperativeLevel(Control owner, CooperativeLevel level) { Level = level; }
+		public void SetCooperativeLevel(Control owner, CooperativeLevel level) { }
 	}
 
 	public struct WaveFormat {
@@ -49,7 +48,7 @@ namespace Microsoft.DirectX.DirectSound {
 		public IntPtr EventNotifyHandle;
 	}
 
-	public class Buffer : IDisposable {
+	public class Buffer {
 		public readonly byte[] Memory;
 		public readonly WaveFormat Format;
 		public int Volume;
@@ -124,7 +123,6 @@ namespace Microsoft.DirectX.DirectSound {
 			}
 		}
 
-		public void Dispose() { Stop(); }
 	}
 
 	public class Notify {
@@ -138,9 +136,8 @@ namespace Microsoft.DirectX.DirectSound {
 	}
 
 	public class Buffer3D {
-		public readonly Buffer Buffer;
 		public Vector3 Position;
-		public Buffer3D(Buffer buffer) { Buffer = buffer; }
+		public Buffer3D(Buffer buffer) { }
 	}
 
 	public struct Listener3DOrientation {
@@ -149,9 +146,8 @@ namespace Microsoft.DirectX.DirectSound {
 	}
 
 	public class Listener3D {
-		public readonly Buffer Buffer;
 		public Vector3 Position;
 		public Listener3DOrientation Orientation;
-		public Listener3D(Buffer buffer) { Buffer = buffer; }
+		public Listener3D(Buffer buffer) { }
 	}
 }
