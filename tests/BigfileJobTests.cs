@@ -95,6 +95,18 @@ namespace AudioChannels.Tests
         TestGame.Pump();
         Assert.Equal(new[] { "300", "200", "100", "50" }, Column(form, 5));
       }
+
+      // The type column sorts by the path's last four characters, or all of a shorter one.
+      var shortNames = new TestGame(new Item { Name = "b.c", Data = TestGame.Bytes(1, 1) }, new Item { Name = "ab", Offset = 0x1000, Data = TestGame.Bytes(1, 2) });
+      using (var form = shortNames.OpenForm())
+      {
+        TestGame.Raise(List(form), "OnColumnClick", new ColumnClickEventArgs(0));
+        TestGame.Pump();
+        Assert.Equal(new[] { "ab", "b.c" }, Column(form, 1));
+        TestGame.Raise(List(form), "OnColumnClick", new ColumnClickEventArgs(0));
+        TestGame.Pump();
+        Assert.Equal(new[] { "b.c", "ab" }, Column(form, 1));
+      }
     }
 
     [Fact]

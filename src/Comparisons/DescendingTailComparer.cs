@@ -18,9 +18,9 @@ namespace Comparisons
                 if (b != null)
                 {
                     // Negating the ordinal-culture result reverses the order; a path shorter than
-                    // four characters makes Substring throw.
-                    return -string.Compare(a.Substring(a.Length - 4),
-                        b.Substring(b.Length - 4));
+                    // four characters is compared whole.
+                    return -string.Compare(a.Substring(System.Math.Max(0, a.Length - 4)),
+                        b.Substring(System.Math.Max(0, b.Length - 4)));
                 }
                 return -1;
             }

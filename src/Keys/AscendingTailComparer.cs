@@ -17,10 +17,9 @@ namespace Keys
             {
                 if (b != null)
                 {
-                    // A path shorter than four characters makes Substring throw, because the start
-                    // index would be negative.
-                    return string.Compare(a.Substring(a.Length - 4),
-                        b.Substring(b.Length - 4));
+                    // A path shorter than four characters is compared whole.
+                    return string.Compare(a.Substring(System.Math.Max(0, a.Length - 4)),
+                        b.Substring(System.Math.Max(0, b.Length - 4)));
                 }
                 return 1;
             }
