@@ -61,6 +61,10 @@ namespace AudioChannels.Tests
 
       bigfile.Entries.Single(e => e.Hash == 1).Offset = 0x95FF800;
       Assert.Throws<ArgumentOutOfRangeException>(() => bigfile.FindOverlap(false));
+
+      // 512 records fill five sectors exactly, so the 4-byte count takes the table into a sixth.
+      game.WriteIndex(Enumerable.Range(1, 512).Select(n => ((uint)n, 1u, (ulong)n + 4, 1u)).ToArray());
+      Assert.Equal(1u, game.Load().FindOverlap(false).Hash);
     }
 
     [Fact]
@@ -78,6 +82,13 @@ namespace AudioChannels.Tests
       added = bigfile.Entries.Single(e => e.Hash == 5);
       Assert.Equal((1u, 0u), (added.Partition, added.Offset));
       Assert.True(File.Exists(game.Partition(1)));
+
+      // 511 records end the table just below a sector boundary; the new record takes it across.
+      game.WriteIndex(Enumerable.Range(1, 511).Select(n => ((uint)n, 1u, (ulong)n + 5, 1u)).ToArray());
+      bigfile = game.Load();
+      bigfile.AddEntry(new IndexEntry { Hash = 600, Length = 1, Language = 1 }).Close();
+      bigfile.SaveIndex();
+      Assert.Equal(512, game.ReadIndex().Length);
     }
 
     [Fact]

@@ -670,9 +670,9 @@
 
       current = 0;
       // The index table sits at the start of partition 0 with a 4-byte count, then 4 bytes of hash
-      // and 16 bytes of record per entry. It is rounded up to 2048 bytes, so 100 entries use 2000
+      // and 16 bytes of record per entry. It is rounded up to 2048 bytes, so 100 entries use 2004
       // bytes, which becomes 0x800. Data in partition 0 must start at or after this point.
-      end = (uint)(Entries.Count * 20 + 0x7ff & ~0x7ff);
+      end = (uint)(Entries.Count * 20 + 4 + 0x7ff & ~0x7ff);
 
       foreach (IndexEntry entry in sorted.Values)
       {
@@ -768,7 +768,7 @@
 
     public uint IndexSize()
     {
-      return (uint)(Entries.Count * 20 + 0x7ff & ~0x7ff);
+      return (uint)(Entries.Count * 20 + 4 + 0x7ff & ~0x7ff);
     }
 
     public BinaryWriter AddEntry(IndexEntry newEntry)
@@ -805,9 +805,9 @@
         }
 
         uint partition = 0;
-        // Placement search starts right after the index table in partition 0, and the search
-        // updates partition, offset and freeLength.
-        uint offset = (uint)(Entries.Count * 20 + 0x7ff & ~0x7ff);
+        // Placement search starts right after the index table in partition 0, as it will be with
+        // the new record, and the search updates partition, offset and freeLength.
+        uint offset = (uint)((sorted.Count + 1) * 20 + 4 + 0x7ff & ~0x7ff);
         uint freeLength = 0;
 
         Collation.SamiExtractor.FindGapOffset(sorted, newEntry.Length, ref partition, ref offset, ref freeLength);
@@ -872,7 +872,7 @@
 
             if (candidate != null)
             {
-              uint partition = 0, offset = (uint)(Entries.Count * 20 + 0x7ff & ~0x7ff);
+              uint partition = 0, offset = (uint)(Entries.Count * 20 + 4 + 0x7ff & ~0x7ff);
 
               Collation.SamiExtractor.FindGapOffset(sorted, candidate.Length, ref partition, ref offset, ref freeLength);
 
@@ -956,7 +956,7 @@
 
             // removeOffset tracks the rounded end of the last entry in the current partition.
             // Partition 0 starts at the index size, so its index table is never cut off.
-            uint removePartition = 0, removeOffset = (uint)(Entries.Count * 20 + 0x7ff & ~0x7ff);
+            uint removePartition = 0, removeOffset = (uint)(Entries.Count * 20 + 4 + 0x7ff & ~0x7ff);
             foreach (IndexEntry entry in sorted.Values)
             {
               if (entry.Partition != removePartition)
