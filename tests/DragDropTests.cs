@@ -170,7 +170,7 @@ namespace AudioChannels.Tests
     public void SubtitlesAreGroupedByStartAndLanguage()
     {
       byte[] mul = MulFile.Build(32000, 640, 1,
-        MulFile.Text("0\r\nHello\r\n1\r\nBonjour\r\n0\r\nWorld"),
+        MulFile.Text("0\r\nHello\r\n1\r\nBonjour & à <bientôt>\r\n0\r\nWorld"),
         MulFile.Audio(MulFile.Repeat(MulFile.Frame(0, 0), 10)),
         MulFile.Text("0\r\nBye"));
       var game = new TestGame(new Item { Name = "Sound\\Talk" + Guid.NewGuid().ToString("N") + ".mul", Type = ".mul", Data = mul });
@@ -178,7 +178,7 @@ namespace AudioChannels.Tests
       smi.Load(Extract(game).Single(p => p.EndsWith(".smi")));
       var body = smi.SelectSingleNode("/SAMI/BODY").ChildNodes.Cast<XmlElement>()
         .Select(e => e.Name == "SYNC" ? "SYNC " + e.GetAttribute("Start") : e.GetAttribute("Class") + " " + string.Join("|", e.ChildNodes.Cast<XmlNode>().Select(n => n.Name == "BR" ? "BR" : n.InnerText.Trim())));
-      Assert.Equal(new[] { "SYNC 0", "US Hello|BR|World", "FR Bonjour", "SYNC 20", "US Bye" }, body);
+      Assert.Equal(new[] { "SYNC 0", "US Hello|BR|World", "FR Bonjour & à <bientôt>", "SYNC 20", "US Bye" }, body);
     }
   }
 }

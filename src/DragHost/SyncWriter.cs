@@ -56,8 +56,8 @@ namespace DragHost {
                     int count = lines.Count;
                     int written = 0;
                     foreach (String line in lines) {
-                        // Each line is HTML-encoded before it becomes a text node.
-                        paragraph.AppendChild(this.RootNode.OwnerDocument.CreateTextNode(HttpUtility.HtmlEncode(line)));
+                        // Each line becomes a text node as it is; saving the document escapes it once.
+                        paragraph.AppendChild(this.RootNode.OwnerDocument.CreateTextNode(line));
                         written = written + 1;
                         // BR goes only between lines, so a paragraph of three lines gets two BR
                         // elements.
