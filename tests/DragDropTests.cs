@@ -69,6 +69,13 @@ namespace AudioChannels.Tests
         TestGame.Raise(list, "OnQueryContinueDrag", released);
         Assert.Equal(DragAction.Drop, released.Action);
         Assert.Equal(game.Items[0].Data, File.ReadAllBytes(path));
+
+        // A drag run on a thread of its own runs in a single-threaded apartment and goes on while the button is held.
+        var initiator = new DragHost.DragInitiator(data, form, null);
+        Assert.Equal(ApartmentState.STA, initiator.DragThread.GetApartmentState());
+        initiator.DragThread.Join(5000);
+        TestGame.Raise(initiator, "OnQueryContinueDrag", dragging);
+        Assert.Equal(DragAction.Continue, dragging.Action);
       }
     }
 

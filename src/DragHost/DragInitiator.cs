@@ -17,6 +17,8 @@ namespace DragHost {
 
         public DragInitiator(global::FileDragging.FileDataObject i, Control j, global::Ordering.DropEffectHandler k) {
             this.DragThread = new Thread(new ParameterizedThreadStart(DragInitiator.ThreadProc));
+            // DoDragDrop needs a single-threaded apartment.
+            this.DragThread.SetApartmentState(ApartmentState.STA);
             this.Owner = j;
             this.Data = i;
             this.Source = k;
@@ -37,8 +39,10 @@ namespace DragHost {
         }
 
         private void HandleQueryContinueDrag(Object i, System.Windows.Forms.QueryContinueDragEventArgs j) {
-            // Every query cancels the drag, so the drag ends at the first QueryContinueDrag event.
-            j.Action = DragAction.Cancel;
+            // Escape cancels the drag; otherwise the action the drag loop proposes stands.
+            if (j.EscapePressed) {
+                j.Action = DragAction.Cancel;
+            }
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
