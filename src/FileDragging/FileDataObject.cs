@@ -135,17 +135,17 @@ namespace FileDragging {
                     IndexEntry entry = pending.Source;
                     String path = pending.TempPath;
                     using (FileStream output = new FileStream(path, FileMode.Create)) {
-                        using (BinaryWriter writer = new BinaryWriter((Stream)output)) {
-                            BinaryReader reader = this.bigfile.GetPartition((int)entry.Partition).OpenReader((ulong)entry.Offset);
-                            // The converter is chosen by the temp path's extension, so the
-                            // extension written by GetFileNames decides the conversion.
-                            if (path.EndsWith(".wav")) {
+                        using (BinaryWriter writer = new BinaryWriter((Stream)output))
+                        using (BinaryReader reader = this.bigfile.GetPartition((int)entry.Partition).OpenReader((ulong)entry.Offset)) {
+                            // The converter is chosen by the temp path's extension, as GetFileNames
+                            // wrote it for a converted entry; any other entry is copied raw.
+                            if (path.EndsWith(".wav") && entry.Resource.DisplayPath.EndsWith(".mul")) {
                                 global::Collation.SamiExtractor.WriteWave(writer, reader, entry);
                             }
-                            else if (path.EndsWith(".bmp")) {
+                            else if (path.EndsWith(".bmp") && entry.Resource.DisplayPath.EndsWith(".raw")) {
                                 global::Collation.SamiExtractor.WriteBitmap(writer, reader, entry);
                             }
-                            else if (path.EndsWith(".smi")) {
+                            else if (path.EndsWith(".smi") && entry.Resource.DisplayPath.EndsWith(".mul")) {
                                 global::Collation.SamiExtractor.ConvertSubtitles(writer, reader, entry);
                             }
                             else {
@@ -154,9 +154,12 @@ namespace FileDragging {
                                 // is cast to int.
                                 int remaining = (int)entry.Length;
                                 while (remaining > 0) {
-                                    // A read of zero before Length is reached would loop forever,
-                                    // because remaining never drops.
+                                    // A read of zero before Length is reached means the partition
+                                    // ends early.
                                     int read = reader.Read(buffer, 0, remaining >= buffer.Length ? buffer.Length : remaining);
+                                    if (read == 0) {
+                                        throw new EndOfStreamException();
+                                    }
                                     output.Write(buffer, 0, read);
                                     remaining = remaining - read;
                                 }
