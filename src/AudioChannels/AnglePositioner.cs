@@ -187,6 +187,7 @@ namespace AudioChannels {
                 j.Graphics.DrawLine(gridPen, 0f, y, this.MaxX, y);
                 step = step + 1;
             } while (step <= 2);
+            gridPen.Dispose();
             Pen circlePen = new Pen(Color.Black);
             // The outer ring has radius 2 and the inner ring radius 1 in unit coordinates.
             float outerSize = this.Scale * 4f;
@@ -194,6 +195,7 @@ namespace AudioChannels {
             j.Graphics.DrawEllipse(circlePen, (float)(this.CenterX - outerRadius), (float)(this.CenterY - outerRadius), outerSize, outerSize);
             float innerSize = this.Scale * 2f;
             j.Graphics.DrawEllipse(circlePen, (float)((double)this.CenterX - this.Scale), (float)((double)this.CenterY - this.Scale), innerSize, innerSize);
+            circlePen.Dispose();
             int count = this.Positions.Length;
             for (int k = 0; k < count; k++) {
                 PointF point = this.Positions[k];
@@ -220,6 +222,7 @@ namespace AudioChannels {
                     j.Graphics.FillEllipse(l, (float)(x - HitRadius * 0.5), (float)(y - HitRadius * 0.5), 8f, HitRadius);
                 }
                 j.Graphics.DrawString(k.ToString(), this.labelFont, this.labelBrush, x, y);
+                l.Dispose();
             }
             int selected = this.SelectedIndex;
             // The selected point is drawn last in yellow so it sits on top of the others.
@@ -227,7 +230,7 @@ namespace AudioChannels {
                 PointF point = this.Positions[selected];
                 double y = this.CenterY - (double)point.Y * this.Scale;
                 double x = (double)point.X * this.Scale + this.CenterX;
-                j.Graphics.FillEllipse(new SolidBrush(Color.Yellow), (float)(x - HitRadius * 0.5), (float)(y - HitRadius * 0.5), 8f, HitRadius);
+                j.Graphics.FillEllipse(Brushes.Yellow, (float)(x - HitRadius * 0.5), (float)(y - HitRadius * 0.5), 8f, HitRadius);
             }
         }
 
@@ -345,6 +348,8 @@ namespace AudioChannels {
             if (i) {
                 try {
                     this.DisposeComponents();
+                    this.labelFont?.Dispose();
+                    this.labelBrush?.Dispose();
                 }
                 finally {
                     base.Dispose(true);

@@ -264,6 +264,9 @@ namespace AudioChannels {
 		protected override void Dispose(bool disposing) {
 			if (disposing) {
 				try {
+					// The player is stopped and the sound device released with the form.
+					this.Stop();
+					if (soundDevice != null) soundDevice.Dispose();
 					DisposeComponents();
 				} finally {
 					base.Dispose(true);

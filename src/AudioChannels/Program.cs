@@ -788,6 +788,7 @@ namespace AudioChannels {
 				Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Crystal Dynamics\\" + this.cbOpenGame.SelectedItem.ToString());
 				if (key != null) {
 					installPath = key.GetValue("InstallPath");
+					key.Close();
 				} else {
 					installPath = null;
 				}

@@ -470,6 +470,7 @@
         }
         
       }
+      reader.Close();
 
       var sorted = new SortedDictionary<ulong, IndexEntry>();
 

@@ -21,8 +21,9 @@ namespace Microsoft.DirectX.DirectSound {
 	public enum LockFlag { None = 0 }
 	public enum BufferPlayFlags { Looping = 1 }
 
-	public class Device {
+	public class Device : IDisposable {
 		public void SetCooperativeLevel(Control owner, CooperativeLevel level) { }
+		public void Dispose() { }
 	}
 
 	public struct WaveFormat {
