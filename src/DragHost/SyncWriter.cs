@@ -2,7 +2,6 @@ namespace DragHost {
     using ClipboardNames;
     using System;
     using System.Collections.Generic;
-    using System.Web;
     using System.Xml;
 
     /// <summary>

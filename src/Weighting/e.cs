@@ -673,7 +673,7 @@
       // The index table sits at the start of partition 0 with a 4-byte count, then 4 bytes of hash
       // and 16 bytes of record per entry. It is rounded up to 2048 bytes, so 100 entries use 2004
       // bytes, which becomes 0x800. Data in partition 0 must start at or after this point.
-      end = (uint)(Entries.Count * 20 + 4 + 0x7ff & ~0x7ff);
+      end = IndexSize();
 
       foreach (IndexEntry entry in sorted.Values)
       {
@@ -873,7 +873,7 @@
 
             if (candidate != null)
             {
-              uint partition = 0, offset = (uint)(Entries.Count * 20 + 4 + 0x7ff & ~0x7ff);
+              uint partition = 0, offset = IndexSize();
 
               Collation.SamiExtractor.FindGapOffset(sorted, candidate.Length, ref partition, ref offset, ref freeLength);
 
@@ -957,7 +957,7 @@
 
             // removeOffset tracks the rounded end of the last entry in the current partition.
             // Partition 0 starts at the index size, so its index table is never cut off.
-            uint removePartition = 0, removeOffset = (uint)(Entries.Count * 20 + 4 + 0x7ff & ~0x7ff);
+            uint removePartition = 0, removeOffset = IndexSize();
             foreach (IndexEntry entry in sorted.Values)
             {
               if (entry.Partition != removePartition)
