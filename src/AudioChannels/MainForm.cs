@@ -13,7 +13,7 @@ namespace AudioChannels {
 			this.bigfile = new H.Bigfile();
 			this.visibleEntries = new System.Collections.Generic.List<FileDragging.IndexEntry>();
 			this.channelForm = new ChannelForm();
-			this.comparer = new global::FileDragging.AscendingCnComparer();
+			this.comparer = new global::FileDragging.AscendingHashComparer();
 			this.fixedFont = new System.Drawing.Font(System.Drawing.FontFamily.GenericMonospace, 8.25f);
 			InitializeComponent();
 		}

@@ -535,9 +535,9 @@ namespace AudioChannels {
 			}
 			if (column == this.colHash) {
 				if (this.sortDescending) {
-					this.comparer = new global::Ordering.DescendingCnComparer();
+					this.comparer = new global::Ordering.DescendingHashComparer();
 				} else {
-					this.comparer = new global::FileDragging.AscendingCnComparer();
+					this.comparer = new global::FileDragging.AscendingHashComparer();
 				}
 			} else if (column == this.colIcon) {
 				if (this.sortDescending) {
@@ -547,21 +547,21 @@ namespace AudioChannels {
 				}
 			} else if (column == this.colLength) {
 				if (this.sortDescending) {
-					this.comparer = new global::Ranking.DescendingAComparer();
+					this.comparer = new global::Ranking.DescendingLengthComparer();
 				} else {
-					this.comparer = new global::Keys.AscendingAComparer();
+					this.comparer = new global::Keys.AscendingLengthComparer();
 				}
 			} else if (column == this.colPart) {
 				if (this.sortDescending) {
-					this.comparer = new global::DirectSoundPlayback.DescendingBThenBComparer();
+					this.comparer = new global::DirectSoundPlayback.DescendingPositionComparer();
 				} else {
-					this.comparer = new global::Ranking.AscendingBThenBComparer();
+					this.comparer = new global::Ranking.AscendingPositionComparer();
 				}
 			} else if (column == this.colOffset) {
 				if (this.sortDescending) {
-					this.comparer = new global::DirectSoundPlayback.DescendingBThenBComparer();
+					this.comparer = new global::DirectSoundPlayback.DescendingPositionComparer();
 				} else {
-					this.comparer = new global::Ranking.AscendingBThenBComparer();
+					this.comparer = new global::Ranking.AscendingPositionComparer();
 				}
 			} else if (column == this.colFilename) {
 				if (this.sortDescending) {
@@ -571,9 +571,9 @@ namespace AudioChannels {
 				}
 			} else if (column == this.colLanguage) {
 				if (this.sortDescending) {
-					this.comparer = new global::Indexing.DescendingCComparer();
+					this.comparer = new global::Indexing.DescendingLanguageComparer();
 				} else {
-					this.comparer = new global::Weighting.AscendingCComparer();
+					this.comparer = new global::Weighting.AscendingLanguageComparer();
 				}
 			} else {
 				// Clicks on columns with no comparer return before sortColumn is updated, so the
@@ -582,9 +582,9 @@ namespace AudioChannels {
 					return;
 				}
 				if (this.sortDescending) {
-					this.comparer = new global::ClipboardNames.DescendingNullableCpComparer();
+					this.comparer = new global::ClipboardNames.DescendingCrc32Comparer();
 				} else {
-					this.comparer = new global::Ranking.AscendingNullableCpComparer();
+					this.comparer = new global::Ranking.AscendingCrc32Comparer();
 				}
 			}
 			this.sortColumn = column;

@@ -7,7 +7,7 @@ namespace Indexing
     /// Orders entries by language value, largest first, using direct comparisons instead of
     /// subtraction.
     /// </summary>
-    class DescendingCComparer : IComparer<IndexEntry>
+    class DescendingLanguageComparer : IComparer<IndexEntry>
     {
         public int Compare(IndexEntry i, IndexEntry j)
         {

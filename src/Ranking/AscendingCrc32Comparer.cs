@@ -7,7 +7,7 @@ namespace Ranking
     /// Puts entries whose Tag and ExtraValue are both set and unequal first, then orders by value,
     /// smallest first.
     /// </summary>
-    class AscendingNullableCpComparer : IComparer<IndexEntry>
+    class AscendingCrc32Comparer : IComparer<IndexEntry>
     {
         public int Compare(IndexEntry i, IndexEntry j)
         {

@@ -1,25 +1,25 @@
 using System.Collections.Generic;
 using FileDragging;
 
-namespace Keys
+namespace Ordering
 {
     /// <summary>
-    /// Orders entries by length, smallest first; uint values are compared directly so no
-    /// subtraction can overflow.
+    /// Orders index entries by hash, largest first; the branches return the opposite signs of the
+    /// ascending hash comparer.
     /// </summary>
-    class AscendingAComparer : IComparer<IndexEntry>
+    class DescendingHashComparer : IComparer<IndexEntry>
     {
         public int Compare(IndexEntry i, IndexEntry j)
         {
-            uint a = i.Length;
-            uint b = j.Length;
+            uint a = i.Hash;
+            uint b = j.Hash;
             if (a < b)
             {
-                return -1;
+                return 1;
             }
             else if (a > b)
             {
-                return 1;
+                return -1;
             }
             else
             {

@@ -1,25 +1,24 @@
 using System.Collections.Generic;
-using FileDragging;
 
-namespace Ranking
+namespace FileDragging
 {
     /// <summary>
-    /// Orders entries by length, largest first; uint values are compared directly so no subtraction
-    /// can overflow.
+    /// Orders index entries by hash, smallest first; explicit comparisons avoid the overflow that
+    /// subtracting two uint values could cause.
     /// </summary>
-    class DescendingAComparer : IComparer<IndexEntry>
+    class AscendingHashComparer : IComparer<IndexEntry>
     {
         public int Compare(IndexEntry i, IndexEntry j)
         {
-            uint a = i.Length;
-            uint b = j.Length;
+            uint a = i.Hash;
+            uint b = j.Hash;
             if (a < b)
             {
-                return 1;
+                return -1;
             }
             else if (a > b)
             {
-                return -1;
+                return 1;
             }
             else
             {

@@ -1,12 +1,13 @@
 using System.Collections.Generic;
 using FileDragging;
 
-namespace DirectSoundPlayback
+namespace Ranking
 {
     /// <summary>
-    /// Orders entries by partition, then by offset within the same partition, both largest first.
+    /// Orders entries by partition, then by offset, both smallest first, following the order of
+    /// storage positions.
     /// </summary>
-    class DescendingBThenBComparer : IComparer<IndexEntry>
+    class AscendingPositionComparer : IComparer<IndexEntry>
     {
         public int Compare(IndexEntry i, IndexEntry j)
         {
@@ -15,11 +16,11 @@ namespace DirectSoundPlayback
             uint d = j.Partition;
             if (c < d)
             {
-                return 1;
+                return -1;
             }
             else if (c > d)
             {
-                return -1;
+                return 1;
             }
             else
             {
@@ -27,11 +28,11 @@ namespace DirectSoundPlayback
                 a = j.Offset;
                 if (b < a)
                 {
-                    return 1;
+                    return -1;
                 }
                 else if (b > a)
                 {
-                    return -1;
+                    return 1;
                 }
                 else
                 {

@@ -1,25 +1,25 @@
 using System.Collections.Generic;
 using FileDragging;
 
-namespace Ordering
+namespace Keys
 {
     /// <summary>
-    /// Orders index entries by hash, largest first; the branches return the opposite signs of the
-    /// ascending hash comparer.
+    /// Orders entries by length, smallest first; uint values are compared directly so no
+    /// subtraction can overflow.
     /// </summary>
-    class DescendingCnComparer : IComparer<IndexEntry>
+    class AscendingLengthComparer : IComparer<IndexEntry>
     {
         public int Compare(IndexEntry i, IndexEntry j)
         {
-            uint a = i.Hash;
-            uint b = j.Hash;
+            uint a = i.Length;
+            uint b = j.Length;
             if (a < b)
             {
-                return 1;
+                return -1;
             }
             else if (a > b)
             {
-                return -1;
+                return 1;
             }
             else
             {

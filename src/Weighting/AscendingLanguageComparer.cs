@@ -1,17 +1,18 @@
 using System.Collections.Generic;
+using FileDragging;
 
-namespace FileDragging
+namespace Weighting
 {
     /// <summary>
-    /// Orders index entries by hash, smallest first; explicit comparisons avoid the overflow that
-    /// subtracting two uint values could cause.
+    /// Orders entries by language value, smallest first, using direct comparisons instead of
+    /// subtraction.
     /// </summary>
-    class AscendingCnComparer : IComparer<IndexEntry>
+    class AscendingLanguageComparer : IComparer<IndexEntry>
     {
         public int Compare(IndexEntry i, IndexEntry j)
         {
-            uint a = i.Hash;
-            uint b = j.Hash;
+            uint a = i.Language;
+            uint b = j.Language;
             if (a < b)
             {
                 return -1;

@@ -1,13 +1,12 @@
 using System.Collections.Generic;
 using FileDragging;
 
-namespace Ranking
+namespace DirectSoundPlayback
 {
     /// <summary>
-    /// Orders entries by partition, then by offset, both smallest first, following the order of
-    /// storage positions.
+    /// Orders entries by partition, then by offset within the same partition, both largest first.
     /// </summary>
-    class AscendingBThenBComparer : IComparer<IndexEntry>
+    class DescendingPositionComparer : IComparer<IndexEntry>
     {
         public int Compare(IndexEntry i, IndexEntry j)
         {
@@ -16,11 +15,11 @@ namespace Ranking
             uint d = j.Partition;
             if (c < d)
             {
-                return -1;
+                return 1;
             }
             else if (c > d)
             {
-                return 1;
+                return -1;
             }
             else
             {
@@ -28,11 +27,11 @@ namespace Ranking
                 a = j.Offset;
                 if (b < a)
                 {
-                    return -1;
+                    return 1;
                 }
                 else if (b > a)
                 {
-                    return 1;
+                    return -1;
                 }
                 else
                 {

@@ -1,25 +1,25 @@
 using System.Collections.Generic;
 using FileDragging;
 
-namespace Weighting
+namespace Ranking
 {
     /// <summary>
-    /// Orders entries by language value, smallest first, using direct comparisons instead of
-    /// subtraction.
+    /// Orders entries by length, largest first; uint values are compared directly so no subtraction
+    /// can overflow.
     /// </summary>
-    class AscendingCComparer : IComparer<IndexEntry>
+    class DescendingLengthComparer : IComparer<IndexEntry>
     {
         public int Compare(IndexEntry i, IndexEntry j)
         {
-            uint a = i.Language;
-            uint b = j.Language;
+            uint a = i.Length;
+            uint b = j.Length;
             if (a < b)
             {
-                return -1;
+                return 1;
             }
             else if (a > b)
             {
-                return 1;
+                return -1;
             }
             else
             {

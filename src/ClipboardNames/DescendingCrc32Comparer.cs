@@ -7,7 +7,7 @@ namespace ClipboardNames
     /// Puts entries whose Tag and ExtraValue are both set and unequal first, then orders by value,
     /// largest first.
     /// </summary>
-    class DescendingNullableCpComparer : IComparer<IndexEntry>
+    class DescendingCrc32Comparer : IComparer<IndexEntry>
     {
         public int Compare(IndexEntry i, IndexEntry j)
         {
