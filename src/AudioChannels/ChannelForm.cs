@@ -179,15 +179,14 @@ namespace AudioChannels {
 			audioData = player;
 			if (player != null) {
 				EntryReader source = player.Source;
-				// Flags is taken as a total sample count and Size as samples per second, so 441000
-				// samples at 44100 Hz give 10.00 s.
-				TimeSpan duration = TimeSpan.FromSeconds((double)source.Flags / source.Size);
+				// 441000 samples at 44100 Hz give 10.00 s.
+				TimeSpan duration = TimeSpan.FromSeconds((double)source.SampleCount / source.SampleRate);
 				source = player.Source;
 				statusLabel.Text = string.Format("{0} channels, {1} Hz, {2:F2} s",
-				source.Count, source.Size, duration.TotalSeconds);
+				source.ChannelCount, source.SampleRate, duration.TotalSeconds);
 				pbPlayPosition.Value = 0;
-				pbPlayPosition.Maximum = (int)player.Source.Flags;
-				positioner.ActiveCount = (int)player.Source.Count;
+				pbPlayPosition.Maximum = (int)player.Source.SampleCount;
+				positioner.ActiveCount = (int)player.Source.ChannelCount;
 				positioner.Invalidate();
 				this.UpdateChannels(-1);
 			} else {

@@ -38,15 +38,15 @@ namespace DirectSoundPlayback {
             this.Source = j;
             // With no channels, no buffers or events are created, so Stop2 and the playback loop
             // would index null arrays.
-            if (0 != j.Count) {
+            if (0 != j.ChannelCount) {
                 this.playbackThread.IsBackground = true;
                 this.playbackThread.Priority = ThreadPriority.Highest;
                 WaveFormat format = new WaveFormat();
                 format.BitsPerSample = 16;
                 format.Channels = 1;
-                // The source's Size is used as the sample rate for mono 16-bit PCM, so
-                // AverageBytesPerSecond is twice that value.
-                format.SamplesPerSecond = (int)j.Size;
+                // Each buffer holds one channel as mono 16-bit PCM, so AverageBytesPerSecond is
+                // twice the sample rate.
+                format.SamplesPerSecond = (int)j.SampleRate;
                 int bytesPerSample = format.BitsPerSample / 8;
                 format.BlockAlign = (short)(format.Channels * bytesPerSample);
                 format.AverageBytesPerSecond = format.SamplesPerSecond * format.BlockAlign;
@@ -58,11 +58,11 @@ namespace DirectSoundPlayback {
                     description.ControlVolume = true;
                     description.CanGetCurrentPosition = true;
                     description.BufferBytes = 65536;
-                    uint count = j.Count;
+                    uint count = j.ChannelCount;
                     this.notifyEvents = new AutoResetEvent[count];
                     this.Buffers = new Buffer[count];
                     this.Buffers3D = new Buffer3D[count];
-                    for (uint index = 0; index < j.Count; index++) {
+                    for (uint index = 0; index < j.ChannelCount; index++) {
                         this.Buffers[index] = new Buffer(description, i);
                         this.Buffers3D[index] = new Buffer3D(this.Buffers[index]);
                         this.notifyEvents[index] = new AutoResetEvent(false);
@@ -103,10 +103,10 @@ namespace DirectSoundPlayback {
 
         public void RunPlaybackLoop() {
             while (!(this.stopRequested)) {
-                for (uint index = 0; index < this.Source.Count; index++) {
+                for (uint index = 0; index < this.Source.ChannelCount; index++) {
                     this.Buffers[index].SetCurrentPosition(0);
                 }
-                uint count = this.Source.Count;
+                uint count = this.Source.ChannelCount;
                 int[] writeOffsets = new int[count];
                 // Four passes prefill the whole buffer before playback starts, so every write
                 // offset wraps back to 0.
@@ -114,10 +114,10 @@ namespace DirectSoundPlayback {
                     for (uint index = 0; index < count; index++) {
                         this.Buffers[index].Write(writeOffsets[index], (Stream)this.Source.Streams[index], StreamingPlayer.ChunkSize, LockFlag.None);
                         writeOffsets[index] = (writeOffsets[index] + StreamingPlayer.ChunkSize) % 65536;
-                        count = this.Source.Count;
+                        count = this.Source.ChannelCount;
                     }
                 }
-                for (uint index = 0; index < this.Source.Count; index++) {
+                for (uint index = 0; index < this.Source.ChannelCount; index++) {
                     // All channels start together so their play cursors stay aligned.
                     this.Buffers[index].Play(0, BufferPlayFlags.Looping);
                 }
@@ -134,7 +134,7 @@ namespace DirectSoundPlayback {
                     }
                 }
                 Console.WriteLine("stopped");
-                for (uint index = 0; index < this.Source.Count; index++) {
+                for (uint index = 0; index < this.Source.ChannelCount; index++) {
                     this.Buffers[index].Stop();
                 }
                 if (!(this.Looping)) {

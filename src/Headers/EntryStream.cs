@@ -24,10 +24,10 @@ namespace Headers
             Cursor++;
             return count;
           }
-          short[] pcm = new short[(uint)block.Length / owner.Count / 36u * 64u];
+          short[] pcm = new short[(uint)block.Length / owner.ChannelCount / 36u * 64u];
           fixed (short* output = pcm)
           {
-            Collation.SamiExtractor.DecodeChannel(block, owner.Count, (uint)streamIndex, output, 1u);
+            Collation.SamiExtractor.DecodeChannel(block, owner.ChannelCount, (uint)streamIndex, output, 1u);
           }
           byte[] bytes = new byte[pcm.Length * 2];
           Buffer.BlockCopy(pcm, 0, bytes, 0, bytes.Length);

@@ -159,9 +159,9 @@
     public EntryStream[] Streams;
     public BinaryReader Reader;
     public IndexEntry Entry;
-    public uint Size;
-    public uint Count;
-    public uint Flags;
+    public uint SampleRate;
+    public uint ChannelCount;
+    public uint SampleCount;
     public float Scale;
 
     public EntryReader(BinaryReader reader, IndexEntry entry)
@@ -180,14 +180,14 @@
       Stream stream = reader.BaseStream;
       stream.Position = (long)(entry.Offset);
 
-      Size = (uint)reader.ReadInt32();
+      SampleRate = (uint)reader.ReadInt32();
       reader.ReadInt32();
-      Flags = (uint)reader.ReadInt32();
+      SampleCount = (uint)reader.ReadInt32();
 
       int value, index;
 
       value = reader.ReadInt32();
-      Count = (uint)value;
+      ChannelCount = (uint)value;
       // Between 1 and 8 streams are accepted. Anything else is rejected before arrays are sized
       // from it.
       if (value == 0 || (uint)value > 8)
@@ -213,7 +213,7 @@
 
       Console.WriteLine();
 
-      var count = Count;
+      var count = ChannelCount;
       var streams = new EntryStream[count];
       Streams = streams;
 
@@ -223,7 +223,7 @@
       {
         streams[index] = new EntryStream(this, index);
         index++;
-      } while (index < Count);
+      } while (index < ChannelCount);
 
 
     }
