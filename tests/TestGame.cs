@@ -95,7 +95,7 @@ namespace AudioChannels.Tests
       string meta = Game.Replace(":", ".") + "/";
       bigfile.LoadFileNames(meta + "filenames.txt");
       bigfile.LoadDescriptions(meta + "filetypes.txt");
-      bigfile.LoadExtraValues(meta + "filecrc32.txt");
+      bigfile.LoadOriginalCrc32s(meta + "filecrc32.txt");
       bigfile.LoadEntries();
       return bigfile;
     }

@@ -48,7 +48,7 @@ namespace AudioChannels {
 					remaining -= (uint)read;
 				}
 				reader.Close();
-				entry.Tag = ~crc;
+				entry.Crc32 = ~crc;
 			}
 			this.listView.Refresh();
 			RestartStatusTimer();

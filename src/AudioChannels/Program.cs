@@ -625,22 +625,22 @@ namespace AudioChannels {
 			subItem.Font = this.fixedFont;
 			item.SubItems.Add(subItem);
 			subItem = new System.Windows.Forms.ListViewItem.ListViewSubItem();
-			System.ValueType tag = entry.Tag;
-			System.ValueType extraValue = entry.ExtraValue;
-			// Green means the CRC32 in the tag equals the original value, red means they differ,
-			// black means only the tag is known and dark grey means only the original is known.
-			if (tag != null && extraValue != null) {
-				subItem.Text = string.Format("{0:X8}", tag);
-				if ((uint)tag == (uint)extraValue) {
+			System.ValueType crc32 = entry.Crc32;
+			System.ValueType originalCrc32 = entry.OriginalCrc32;
+			// Green means the computed CRC32 equals the original value, red means they differ,
+			// black means only the computed one is known and dark grey means only the original is known.
+			if (crc32 != null && originalCrc32 != null) {
+				subItem.Text = string.Format("{0:X8}", crc32);
+				if ((uint)crc32 == (uint)originalCrc32) {
 					subItem.ForeColor = System.Drawing.Color.Green;
 				} else {
 					subItem.ForeColor = System.Drawing.Color.Red;
 				}
-			} else if (tag != null) {
-				subItem.Text = string.Format("{0:X8}", tag);
+			} else if (crc32 != null) {
+				subItem.Text = string.Format("{0:X8}", crc32);
 				subItem.ForeColor = System.Drawing.Color.Black;
-			} else if (extraValue != null) {
-				subItem.Text = string.Format("{0:X8}", extraValue);
+			} else if (originalCrc32 != null) {
+				subItem.Text = string.Format("{0:X8}", originalCrc32);
 				subItem.ForeColor = System.Drawing.Color.DarkGray;
 			} else {
 				subItem.Text = "";
@@ -676,7 +676,7 @@ namespace AudioChannels {
 			foreach (int index in this.listView.SelectedIndices) {
 				FileDragging.IndexEntry entry = this.visibleEntries[index];
 				this.bigfile.EntryIndex.GetOrAddEntry(entry.Hash);
-				text += string.Format("{0:X8}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6:X8}\t{7}\t{8}\t{9:X8}\t{10:X8}" + System.Environment.NewLine, entry.Hash, entry.Resource.DisplayPath, entry.Partition, entry.Offset, entry.Length, entry.Language, 0u, entry.Resource.LanguageId, entry.AbsolutePosition(), entry.Tag, entry.ExtraValue);
+				text += string.Format("{0:X8}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6:X8}\t{7}\t{8}\t{9:X8}\t{10:X8}" + System.Environment.NewLine, entry.Hash, entry.Resource.DisplayPath, entry.Partition, entry.Offset, entry.Length, entry.Language, 0u, entry.Resource.LanguageId, entry.AbsolutePosition(), entry.Crc32, entry.OriginalCrc32);
 			}
 			if (text.Length != 0) {
 				System.Windows.Forms.Clipboard.SetText(text);
@@ -806,7 +806,7 @@ namespace AudioChannels {
 					// since colons are not valid in folder names.
 					string folder = this.cbOpenGame.SelectedItem.ToString().Replace(":", ".") + "/";
 					this.bigfile.EntryIndex.Reset();
-					this.bigfile.ExtraValues.Clear();
+					this.bigfile.OriginalCrc32s.Clear();
 					SetStatus("Loading file properties...");
 					this.bigfile.LoadFileNames(folder + "filenames.txt");
 					// The second and third name files are optional; a missing file is ignored,
@@ -822,7 +822,7 @@ namespace AudioChannels {
 					}
 					this.bigfile.LoadDescriptions(folder + "filetypes.txt");
 					SetStatus("Loading original CRC32s...");
-					this.bigfile.LoadExtraValues(folder + "filecrc32.txt");
+					this.bigfile.LoadOriginalCrc32s(folder + "filecrc32.txt");
 					SetStatus("Opening bigfile...");
 					this.bigfile.LoadEntries();
 					this.btnCompact.Enabled = true;

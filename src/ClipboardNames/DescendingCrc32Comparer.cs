@@ -4,15 +4,15 @@ using FileDragging;
 namespace ClipboardNames
 {
     /// <summary>
-    /// Puts entries whose Tag and ExtraValue are both set and unequal first, then orders by value,
+    /// Puts entries whose Crc32 and OriginalCrc32 are both set and unequal first, then orders by value,
     /// largest first.
     /// </summary>
     class DescendingCrc32Comparer : IComparer<IndexEntry>
     {
         public int Compare(IndexEntry i, IndexEntry j)
         {
-            bool iDiffers = i.Tag != null && i.ExtraValue != null && i.Tag != i.ExtraValue;
-            bool jDiffers = j.Tag != null && j.ExtraValue != null && j.Tag != j.ExtraValue;
+            bool iDiffers = i.Crc32 != null && i.OriginalCrc32 != null && i.Crc32 != i.OriginalCrc32;
+            bool jDiffers = j.Crc32 != null && j.OriginalCrc32 != null && j.Crc32 != j.OriginalCrc32;
             if (iDiffers && !jDiffers)
             {
                 return -1;
@@ -22,9 +22,9 @@ namespace ClipboardNames
                 return 1;
             }
 
-            // Tag wins over ExtraValue; an entry with neither counts as 0, so it sorts last.
-            uint a = i.Tag ?? i.ExtraValue ?? 0u;
-            uint b = j.Tag ?? j.ExtraValue ?? 0u;
+            // Crc32 wins over OriginalCrc32; an entry with neither counts as 0, so it sorts last.
+            uint a = i.Crc32 ?? i.OriginalCrc32 ?? 0u;
+            uint b = j.Crc32 ?? j.OriginalCrc32 ?? 0u;
 
             if (a < b)
             {

@@ -4,15 +4,15 @@ using FileDragging;
 namespace Ranking
 {
     /// <summary>
-    /// Puts entries whose Tag and ExtraValue are both set and unequal first, then orders by value,
+    /// Puts entries whose Crc32 and OriginalCrc32 are both set and unequal first, then orders by value,
     /// smallest first.
     /// </summary>
     class AscendingCrc32Comparer : IComparer<IndexEntry>
     {
         public int Compare(IndexEntry i, IndexEntry j)
         {
-            bool iDiffers = i.Tag != null && i.ExtraValue != null && i.Tag != i.ExtraValue;
-            bool jDiffers = j.Tag != null && j.ExtraValue != null && j.Tag != j.ExtraValue;
+            bool iDiffers = i.Crc32 != null && i.OriginalCrc32 != null && i.Crc32 != i.OriginalCrc32;
+            bool jDiffers = j.Crc32 != null && j.OriginalCrc32 != null && j.Crc32 != j.OriginalCrc32;
             if (iDiffers && !jDiffers)
             {
                 return -1;
@@ -22,10 +22,10 @@ namespace Ranking
                 return 1;
             }
 
-            // Tag wins over ExtraValue; with neither set the value is 0, so Tag 5 sorts before
-            // ExtraValue 7.
-            uint a = i.Tag ?? i.ExtraValue ?? 0u;
-            uint b = j.Tag ?? j.ExtraValue ?? 0u;
+            // Crc32 wins over OriginalCrc32; with neither set the value is 0, so Crc32 5 sorts before
+            // OriginalCrc32 7.
+            uint a = i.Crc32 ?? i.OriginalCrc32 ?? 0u;
+            uint b = j.Crc32 ?? j.OriginalCrc32 ?? 0u;
 
             if (a < b)
             {

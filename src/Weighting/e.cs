@@ -126,8 +126,8 @@
     public uint Partition; // bigfile index, [ul]
     public uint Offset; // offset into bigfile, [ul]
     public uint Language; // own language
-    public uint? Tag;
-    public uint? ExtraValue;
+    public uint? Crc32;
+    public uint? OriginalCrc32;
 
     public ulong AbsolutePosition() // combined offset
     { 
@@ -343,7 +343,7 @@
     public readonly LinkedList<IndexEntry> Entries = new LinkedList<IndexEntry>();
     public readonly List<PartitionFile> Partitions = new List<PartitionFile>();
     public readonly Storage EntryIndex = new Storage();
-    public readonly SortedDictionary<ulong, uint> ExtraValues = new SortedDictionary<ulong, uint>();
+    public readonly SortedDictionary<ulong, uint> OriginalCrc32s = new SortedDictionary<ulong, uint>();
 
     public Bigfile()
     {
@@ -552,7 +552,7 @@
       }  
     }
 
-    public void LoadExtraValues(string path)
+    public void LoadOriginalCrc32s(string path)
     {
       string line;
       string[] parts;
@@ -578,7 +578,7 @@
           try
           {
             // A repeated language and hash pair throws, naming the hash.
-            ExtraValues.Add((ulong)language << 32 | (ulong)hash, value);
+            OriginalCrc32s.Add((ulong)language << 32 | (ulong)hash, value);
           }
           catch (ArgumentException ex)
           {
@@ -599,8 +599,8 @@
       {
         foreach (IndexEntry entry in Entries)
         {
-          Console.WriteLine("{0:X8} {1} {2:X8}", entry.Hash, entry.Language, entry.Tag);
-          writer.WriteLine("{0:X8} {1} {2:X8}", entry.Hash, entry.Language, entry.Tag);
+          Console.WriteLine("{0:X8} {1} {2:X8}", entry.Hash, entry.Language, entry.Crc32);
+          writer.WriteLine("{0:X8} {1} {2:X8}", entry.Hash, entry.Language, entry.Crc32);
         }
         writer.Close();
       }
@@ -614,8 +614,8 @@
         
       foreach (IndexEntry entry in Entries)
       {
-        if (ExtraValues.TryGetValue((ulong)entry.Language << 32 | entry.Hash, out var extra))
-          entry.ExtraValue = extra;
+        if (OriginalCrc32s.TryGetValue((ulong)entry.Language << 32 | entry.Hash, out var original))
+          entry.OriginalCrc32 = original;
 
         entry.Resource = index.GetOrAddEntry(entry.Hash);
 
