@@ -94,7 +94,7 @@ namespace AudioChannels.Tests
       var bigfile = new H.Bigfile { DataDirectory = GameDir };
       string meta = Game.Replace(":", ".") + "/";
       bigfile.LoadFileNames(meta + "filenames.txt");
-      bigfile.LoadDescriptions(meta + "filetypes.txt");
+      bigfile.LoadFileTypes(meta + "filetypes.txt");
       bigfile.LoadOriginalCrc32s(meta + "filecrc32.txt");
       bigfile.LoadEntries();
       return bigfile;

@@ -74,10 +74,10 @@ namespace AudioChannels {
 			if ((1 << (int)entry.Language & (int)languageMask) == 0) {
 				return false;
 			}
-			// The entry's resource LanguageId is used as an index into the extension list, so that
+			// The entry's resource TypeIndex is used as an index into the extension list, so that
 			// list must have one item per such id, in the same order as the image list used for
 			// icons.
-			if (!this.lbExtensions.GetSelected((int)entry.Resource.LanguageId)) {
+			if (!this.lbExtensions.GetSelected((int)entry.Resource.TypeIndex)) {
 				return false;
 			}
 			string search = this.tbQuickSearch.Text;
@@ -603,7 +603,7 @@ namespace AudioChannels {
 			// Needed so the per-column fonts and colours below take effect instead of the item's
 			// style.
 			item.UseItemStyleForSubItems = false;
-			item.ImageIndex = (int)entry.Resource.LanguageId;
+			item.ImageIndex = (int)entry.Resource.TypeIndex;
 			System.Windows.Forms.ListViewItem.ListViewSubItem subItem = new System.Windows.Forms.ListViewItem.ListViewSubItem();
 			subItem.Text = entry.Resource.DisplayPath;
 			item.SubItems.Add(subItem);
@@ -676,7 +676,7 @@ namespace AudioChannels {
 			foreach (int index in this.listView.SelectedIndices) {
 				FileDragging.IndexEntry entry = this.visibleEntries[index];
 				this.bigfile.EntryIndex.GetOrAddEntry(entry.Hash);
-				text += string.Format("{0:X8}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6:X8}\t{7}\t{8}\t{9:X8}\t{10:X8}" + System.Environment.NewLine, entry.Hash, entry.Resource.DisplayPath, entry.Partition, entry.Offset, entry.Length, entry.Language, 0u, entry.Resource.LanguageId, entry.AbsolutePosition(), entry.Crc32, entry.OriginalCrc32);
+				text += string.Format("{0:X8}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6:X8}\t{7}\t{8}\t{9:X8}\t{10:X8}" + System.Environment.NewLine, entry.Hash, entry.Resource.DisplayPath, entry.Partition, entry.Offset, entry.Length, entry.Language, 0u, entry.Resource.TypeIndex, entry.AbsolutePosition(), entry.Crc32, entry.OriginalCrc32);
 			}
 			if (text.Length != 0) {
 				System.Windows.Forms.Clipboard.SetText(text);
@@ -820,7 +820,7 @@ namespace AudioChannels {
 						this.bigfile.LoadFileNames(folder + "filenames3.txt");
 					} catch (System.IO.FileNotFoundException) {
 					}
-					this.bigfile.LoadDescriptions(folder + "filetypes.txt");
+					this.bigfile.LoadFileTypes(folder + "filetypes.txt");
 					SetStatus("Loading original CRC32s...");
 					this.bigfile.LoadOriginalCrc32s(folder + "filecrc32.txt");
 					SetStatus("Opening bigfile...");

@@ -470,7 +470,7 @@ namespace Collation
       Encoding[] encodings = new Encoding[ClipboardNames.LanguageTable.Languages.Length - 1];
       for (int index = 1; index < ClipboardNames.LanguageTable.Languages.Length; index++)
       {
-        encodings[index - 1] = Encoding.GetEncoding(ClipboardNames.LanguageTable.Languages[index].Rank);
+        encodings[index - 1] = Encoding.GetEncoding(ClipboardNames.LanguageTable.Languages[index].CodePage);
       }
 
       uint elapsed = 0u;

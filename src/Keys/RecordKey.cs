@@ -1,12 +1,12 @@
 namespace Keys
 {
     /// <summary>
-    /// Groups two strings and a rank into one key record.
+    /// Groups two strings and a code page into one key record.
     /// </summary>
     struct RecordKey
     {
         public string Primary;
         public string Secondary;
-        public int Rank;
+        public int CodePage;
     }
 }

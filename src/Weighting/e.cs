@@ -42,9 +42,9 @@
   public class ResourceEntry
   {
     public string FileName; // hash name
-    public string Description;
+    public string FileType;
     public string DisplayPath;
-    public uint LanguageId;
+    public uint TypeIndex;
   }
   } // Comparisons
 
@@ -523,7 +523,7 @@
 
     }
 
-    public void LoadDescriptions(string path)
+    public void LoadFileTypes(string path)
     {
       string line;
       string[] parts;
@@ -543,7 +543,7 @@
           parts = line.Split(separators);
 
           hash = uint.Parse(parts[0], System.Globalization.NumberStyles.HexNumber);
-          EntryIndex.GetOrAddEntry(hash).Description = parts[1];
+          EntryIndex.GetOrAddEntry(hash).FileType = parts[1];
 
           line = reader.ReadLine();
         } while (line != null);
@@ -624,11 +624,11 @@
         entry.Resource.DisplayPath = index.GetOrAddEntry(entry.Hash).FileName;
 
         // filetype
-        string type = index.GetOrAddEntry(entry.Hash).Description;
+        string type = index.GetOrAddEntry(entry.Hash).FileType;
         if (type == null)
           type = "";
 
-        entry.Resource.LanguageId = 0;
+        entry.Resource.TypeIndex = 0;
 
         // 0 is "other", start with 1
         var typeIndex = 1;
@@ -637,7 +637,7 @@
         {
           if (type.Equals(FileTypeTable.Types[typeIndex].Name))
           {
-            entry.Resource.LanguageId = (uint)typeIndex;
+            entry.Resource.TypeIndex = (uint)typeIndex;
             break;
           }
           typeIndex++;
@@ -1042,18 +1042,18 @@
     {
     public static RecordKey[] Languages = new RecordKey[]
     {
-  new RecordKey() { Primary = "XX", Secondary = "● default", Rank = 0, },
-  new RecordKey() { Primary = "US", Secondary = "English", Rank = 1252, },
-  new RecordKey() { Primary = "FR", Secondary = "Français", Rank = 1252, },
-  new RecordKey() { Primary = "DE", Secondary = "Deutsch", Rank = 1252 },
-  new RecordKey() { Primary = "IT", Secondary = "Italiano", Rank = 1252 },
-  new RecordKey() { Primary = "ES", Secondary = "Español", Rank = 1252, },
-  new RecordKey() { Primary = "JA", Secondary = "日本語", Rank = 932, },
-  new RecordKey() { Primary = "PT", Secondary = "Português", Rank = 1252, },
-  new RecordKey() { Primary = "PL", Secondary = "Polski", Rank = 1250, },
-  new RecordKey() { Primary = "UK", Secondary = "English (UK)", Rank = 1252, },
-  new RecordKey() { Primary = "CS", Secondary = "中文 (简体)", Rank = 936, },
-  new RecordKey() { Primary = "CT", Secondary = "中文 (繁体)", Rank = 950, },
+  new RecordKey() { Primary = "XX", Secondary = "● default", CodePage = 0, },
+  new RecordKey() { Primary = "US", Secondary = "English", CodePage = 1252, },
+  new RecordKey() { Primary = "FR", Secondary = "Français", CodePage = 1252, },
+  new RecordKey() { Primary = "DE", Secondary = "Deutsch", CodePage = 1252 },
+  new RecordKey() { Primary = "IT", Secondary = "Italiano", CodePage = 1252 },
+  new RecordKey() { Primary = "ES", Secondary = "Español", CodePage = 1252, },
+  new RecordKey() { Primary = "JA", Secondary = "日本語", CodePage = 932, },
+  new RecordKey() { Primary = "PT", Secondary = "Português", CodePage = 1252, },
+  new RecordKey() { Primary = "PL", Secondary = "Polski", CodePage = 1250, },
+  new RecordKey() { Primary = "UK", Secondary = "English (UK)", CodePage = 1252, },
+  new RecordKey() { Primary = "CS", Secondary = "中文 (简体)", CodePage = 936, },
+  new RecordKey() { Primary = "CT", Secondary = "中文 (繁体)", CodePage = 950, },
       };
     }
   } // namespace
