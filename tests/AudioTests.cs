@@ -39,7 +39,7 @@ namespace AudioChannels.Tests
         list.SelectedIndices.Add(0);
         TestGame.Raise(list, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
         Assert.Equal("2 channels, 16000 Hz, 0.08 s", TestGame.Status(channels));
-        var player = (DirectSoundPlayback.StreamingPlayer)typeof(ChannelForm).GetField("audioData", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(channels);
+        var player = (DirectSoundPlayback.StreamingPlayer)typeof(ChannelForm).GetField("currentPlayer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(channels);
         TestGame.Pump(150);
         Assert.Equal(new short[] { 1000, -1000 }, player.Buffers.Select(b => BitConverter.ToInt16(b.Memory, 2558)));
         Assert.Equal(new short[] { 0, 0 }, player.Buffers.Select(b => BitConverter.ToInt16(b.Memory, 2560)));
@@ -63,7 +63,7 @@ namespace AudioChannels.Tests
         var first = reader.Streams[0];
         channels.Play(reader);
         Assert.True(WaitUntil(() => reader.Streams[0] != first, 6000));
-        var player = (DirectSoundPlayback.StreamingPlayer)typeof(ChannelForm).GetField("audioData", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(channels);
+        var player = (DirectSoundPlayback.StreamingPlayer)typeof(ChannelForm).GetField("currentPlayer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(channels);
         Assert.True(player.IsRunning());
         channels.Stop();
         Assert.True(WaitUntil(() => !player.IsRunning(), 1000));
@@ -147,12 +147,12 @@ namespace AudioChannels.Tests
       var samples = new short[64];
       fixed (byte* frame = MulFile.Frame(1000, 0, 0xF, 7, 0xF, 0, 0))
       fixed (short* output = samples)
-        Collation.SamiExtractor.CopyWords((uint*)frame, output);
+        Collation.SamiExtractor.DecodeFrame((uint*)frame, output);
       Assert.Equal(new short[] { 1000, 1011, 981, 985, 988 }, samples.Take(5));
 
       fixed (byte* frame = MulFile.Frame(32000, 200, 0, 7, 0xF, 0xF))
       fixed (short* output = samples)
-        Collation.SamiExtractor.CopyWords((uint*)frame, output);
+        Collation.SamiExtractor.DecodeFrame((uint*)frame, output);
       Assert.Equal(new short[] { 32000, 32767, -28669, -32768 }, samples.Take(4));
     }
 

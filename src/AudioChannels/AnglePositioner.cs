@@ -20,7 +20,7 @@ namespace AudioChannels {
         public bool[] PointEnabled;
         private IndexCallback indexChanged;
         private FlagChangedHandler stateChanged;
-        public bool FineMode;
+        public bool SnapToDefaultPoints;
         public static float HitRadius;
         /// <summary>
         /// Index of the point being dragged, or -1 when none is.
@@ -102,7 +102,7 @@ namespace AudioChannels {
                 this.SelectedIndex = -1;
                 this.Dock = DockStyle.Fill;
                 this.ActiveCount = 0;
-                this.FineMode = true;
+                this.SnapToDefaultPoints = true;
                 // Raised during construction, before anyone can have subscribed, so no handler
                 // sees it.
                 this.OnStateChanged(true);
@@ -327,16 +327,16 @@ namespace AudioChannels {
         }
 
         private void HandleKeyDown(Object i, System.Windows.Forms.KeyEventArgs j) {
-            // Holding Shift turns off FineMode and releasing it turns FineMode back on.
+            // Holding Shift turns snapping off and releasing it turns snapping back on.
             if (j.KeyCode == System.Windows.Forms.Keys.ShiftKey) {
-                this.FineMode = false;
+                this.SnapToDefaultPoints = false;
                 this.OnStateChanged(false);
             }
         }
 
         private void HandleKeyUp(Object i, System.Windows.Forms.KeyEventArgs j) {
             if (j.KeyCode == System.Windows.Forms.Keys.ShiftKey) {
-                this.FineMode = true;
+                this.SnapToDefaultPoints = true;
                 this.OnStateChanged(true);
             }
         }

@@ -12,7 +12,7 @@ using Microsoft.DirectX.DirectSound;
 namespace AudioChannels {
 	public class ChannelForm : Form {
 		Device soundDevice;
-		StreamingPlayer audioData;
+		StreamingPlayer currentPlayer;
 
 		Button btnOk;
 		AnglePositioner positioner;
@@ -130,7 +130,7 @@ namespace AudioChannels {
 		}
 
 		void UpdateChannels(int index) {
-			StreamingPlayer player = audioData;
+			StreamingPlayer player = currentPlayer;
 			if (player != null) {
 				for (int i = 0; i < player.Buffers3D.Length; i++) {
 					double x = positioner.Positions[i].X;
@@ -152,7 +152,7 @@ namespace AudioChannels {
 						* (-100) + 0);
 					// Only the direction reaches DirectSound; the unit vector keeps 3D distance
 					// rolloff from adding to the attenuation computed above.
-					audioData.Buffers3D[i].Position = new Microsoft.DirectX.Vector3((float)(x / dist), 0, (float)(y / dist));
+					currentPlayer.Buffers3D[i].Position = new Microsoft.DirectX.Vector3((float)(x / dist), 0, (float)(y / dist));
 					int volume;
 					// A non-negative index solos that channel and mutes the rest at -10000, the
 					// quietest volume; -1 applies each channel's enabled flag instead.
@@ -161,7 +161,7 @@ namespace AudioChannels {
 					// Far points would otherwise drive the attenuation below -10000, which is out
 					// of range for a buffer's volume.
 					volume = Math.Max(volume, -10000);
-					audioData.Buffers[i].Volume = volume;
+					currentPlayer.Buffers[i].Volume = volume;
 				}
 			}
 		}
@@ -171,12 +171,12 @@ namespace AudioChannels {
 		}
 
 		private void bSnap_CheckedChanged(object sender, EventArgs e) {
-			positioner.FineMode = bSnap.Checked;
+			positioner.SnapToDefaultPoints = bSnap.Checked;
 			this.UpdateChannels(-1);
 		}
 
 		private void SetPlayer(StreamingPlayer player) {
-			audioData = player;
+			currentPlayer = player;
 			if (player != null) {
 				EntryReader source = player.Source;
 				// 441000 samples at 44100 Hz give 10.00 s.
@@ -200,10 +200,10 @@ namespace AudioChannels {
 		}
 
 		public void Stop() {
-			StreamingPlayer player = audioData;
+			StreamingPlayer player = currentPlayer;
 			if (player != null) {
-				player.Stop2();
-				audioData = null;
+				player.Stop();
+				currentPlayer = null;
 				this.SetPlayer((StreamingPlayer)null);
 			}
 		}
@@ -213,12 +213,12 @@ namespace AudioChannels {
 				this.Stop();
 				// Looping is fixed from the checkbox at creation; later toggles reach only the
 				// current player.
-				audioData = new StreamingPlayer(soundDevice, entry, bRepeat.Checked);
+				currentPlayer = new StreamingPlayer(soundDevice, entry, bRepeat.Checked);
 				// Positions and volumes are set before playback starts so the first samples
 				// already come out placed.
 				this.UpdateChannels(-1);
-				audioData.StartPlayback();
-				this.SetPlayer(audioData);
+				currentPlayer.StartPlayback();
+				this.SetPlayer(currentPlayer);
 			}
 		}
 
@@ -248,7 +248,7 @@ namespace AudioChannels {
 		}
 
 		private void bRepeat_CheckedChanged(object sender, EventArgs e) {
-			if (audioData != null) audioData.Looping = bRepeat.Checked;
+			if (currentPlayer != null) currentPlayer.Looping = bRepeat.Checked;
 		}
 
 		private void ChannelForm_KeyPress(object sender, KeyPressEventArgs e) {

@@ -20,7 +20,7 @@ namespace ClipboardNames {
         /// <summary>
         /// This holds the same string as UniformResourceLocator, not a separate format name.
         /// </summary>
-        public static string StateChangedHandler = ClipboardFormats.UniformResourceLocator;
+        public static string InetUrl = ClipboardFormats.UniformResourceLocator;
         public static String UniformResourceLocatorW = "UniformResourceLocatorW";
         /// <summary>
         /// Registered format carrying the drop effect the source prefers, here set to Copy.

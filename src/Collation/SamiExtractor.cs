@@ -74,7 +74,7 @@ namespace Collation
     /// the 4-bit codes low nibble first, skipping the first, each expanded from the header's step
     /// index.
     /// </summary>
-    public static unsafe void CopyWords(uint* p0, short* p1)
+    public static unsafe void DecodeFrame(uint* p0, short* p1)
     {
       byte* frame = (byte*)p0;
       int sample = *(short*)frame;
@@ -106,7 +106,7 @@ namespace Collation
     /// <summary>
     /// Lays one channel's 64 samples at p1 into the interleaved output at p0, p2 channels apart.
     /// </summary>
-    public static unsafe void CopyBuffer(short* p0, short* p1, uint p2)
+    public static unsafe void InterleaveFrame(short* p0, short* p1, uint p2)
     {
       for (uint n = 0u; n < 64u; n++)
       {
@@ -613,8 +613,8 @@ namespace Collation
       {
         for (uint frame = 0u; frame < part / 36u; frame++)
         {
-          CopyWords((uint*)(data + k * part + frame * 36u), samples);
-          CopyBuffer(l + frame * 64u * m, samples, m);
+          DecodeFrame((uint*)(data + k * part + frame * 36u), samples);
+          InterleaveFrame(l + frame * 64u * m, samples, m);
         }
       }
     }

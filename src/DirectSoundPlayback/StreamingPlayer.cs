@@ -36,7 +36,7 @@ namespace DirectSoundPlayback {
             this.device = i;
             this.Looping = k;
             this.Source = j;
-            // With no channels, no buffers or events are created, so Stop2 and the playback loop
+            // With no channels, no buffers or events are created, so Stop and the playback loop
             // would index null arrays.
             if (0 != j.ChannelCount) {
                 this.playbackThread.IsBackground = true;
@@ -91,7 +91,7 @@ namespace DirectSoundPlayback {
             this.playbackThread.Start(this);
         }
 
-        public void Stop2() {
+        public void Stop() {
             this.stopRequested = true;
             // Wakes the loop out of WaitAny so that it sees stopRequested.
             this.notifyEvents[0].Set();

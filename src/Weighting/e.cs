@@ -20,7 +20,7 @@
       Console.WriteLine("{0} {1}", Label, elapsed.TotalMilliseconds);
     }
 
-    protected virtual void Dispose2(bool disposing)
+    protected virtual void Dispose(bool disposing)
     {
 
       if (disposing)
@@ -30,7 +30,7 @@
 
     public void Dispose()
     {
-      Dispose2(true);
+      Dispose(true);
       GC.SuppressFinalize(this);
     }
   }
