@@ -383,27 +383,27 @@ namespace Collation
       long start = j.BaseStream.Position;
       Keys.IndexHeader source = ReadBitmapHeader(j);
       DragHost.FileHeader header = new DragHost.FileHeader();
-      header.RecordField01 = 19778;
-      uint imageSize = unchecked(source.HeaderField07 * source.HeaderField06 * 4u);
-      header.RecordField12 = imageSize;
-      header.RecordField02 = unchecked(imageSize + 56u);
-      header.RecordField05 = 56u;
-      header.RecordField06 = 40u;
-      header.RecordField07 = (int)source.HeaderField06;
+      header.Signature = 19778;
+      uint imageSize = unchecked(source.Height * source.Width * 4u);
+      header.ImageSize = imageSize;
+      header.FileSize = unchecked(imageSize + 56u);
+      header.PixelOffset = 56u;
+      header.HeaderSize = 40u;
+      header.Width = (int)source.Width;
       // A negative height marks rows as top-down, so source rows are copied in the order read.
-      header.RecordField08 = (-(int)source.HeaderField07);
-      header.RecordField09 = 1;
-      header.RecordField10 = unchecked((ushort)source.HeaderField09);
+      header.Height = (-(int)source.Height);
+      header.Planes = 1;
+      header.BitCount = unchecked((ushort)source.BitCount);
       WriteBitmapHeader(i, header);
-      // HeaderField02 is the pixel data offset counted from the start of the source header.
-      j.BaseStream.Position = source.HeaderField02 + start;
+      // DataOffset is the pixel data offset counted from the start of the source header.
+      j.BaseStream.Position = source.DataOffset + start;
       // This seek is absolute, so the writer must be at offset 0 when the header is written.
-      i.BaseStream.Position = (long)header.RecordField05;
+      i.BaseStream.Position = (long)header.PixelOffset;
       uint row = 0u;
-      while (row < source.HeaderField07)
+      while (row < source.Height)
       {
         // Each row is width * 4 bytes.
-        byte[] bytes = j.ReadBytes((int)source.HeaderField06 << 2);
+        byte[] bytes = j.ReadBytes((int)source.Width << 2);
         i.Write(bytes);
         row = unchecked(row + 1u);
       }
@@ -653,26 +653,26 @@ namespace Collation
       // The fields in order: "RIFF", size, "WAVE", "fmt ", 40, WAVE_FORMAT_EXTENSIBLE, channels,
       // rate, bytes per second, block align, bits, 22, valid bits, channel mask, the PCM
       // sub-format GUID, "data", data size.
-      header.ChunkId = 0x46464952u;
-      header.ChunkSize = (uint)GetStructSize(header) - 8u + dataSize;
-      header.FormatTag = 0x45564157u;
-      header.Channels = 0x20746D66u;
-      header.SampleRate = 40u;
-      header.BitsPerSample = 0xFFFE;
-      header.BlockAlign = (ushort)channels;
-      header.ByteRate = sampleRate;
-      header.DataOffset = sampleRate * channels * 2u;
-      header.Width = (ushort)(channels * 2u);
-      header.Height = 16;
-      header.Planes = 22;
-      header.BitCount = 16;
-      header.Compression = (1u << (int)channels) - 1u;
-      header.ImageSize = 0x00000001u;
-      header.MediaWriter = 0x00100000u;
-      header.YPelsPerMeter = 0xAA000080u;
-      header.ColorsUsed = 0x719B3800u;
-      header.ColorsImportant = 0x61746164u;
-      header.Reserved = dataSize;
+      header.RiffId = 0x46464952u;
+      header.RiffSize = (uint)GetStructSize(header) - 8u + dataSize;
+      header.WaveId = 0x45564157u;
+      header.FmtId = 0x20746D66u;
+      header.FmtSize = 40u;
+      header.FormatTag = 0xFFFE;
+      header.Channels = (ushort)channels;
+      header.SampleRate = sampleRate;
+      header.ByteRate = sampleRate * channels * 2u;
+      header.BlockAlign = (ushort)(channels * 2u);
+      header.BitsPerSample = 16;
+      header.ExtensionSize = 22;
+      header.ValidBitsPerSample = 16;
+      header.ChannelMask = (1u << (int)channels) - 1u;
+      header.SubFormat1 = 0x00000001u;
+      header.SubFormat2 = 0x00100000u;
+      header.SubFormat3 = 0xAA000080u;
+      header.SubFormat4 = 0x719B3800u;
+      header.DataId = 0x61746164u;
+      header.DataSize = dataSize;
       i.BaseStream.Position = 0L;
       WriteStruct(i, header);
     }

@@ -8,26 +8,26 @@ namespace Headers {
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     internal class PackedHeader {
-        public UInt32 ChunkId;
-        public UInt32 ChunkSize;
-        public UInt32 FormatTag;
-        public UInt32 Channels;
+        public UInt32 RiffId;
+        public UInt32 RiffSize;
+        public UInt32 WaveId;
+        public UInt32 FmtId;
+        public UInt32 FmtSize;
+        public UInt16 FormatTag;
+        public UInt16 Channels;
         public UInt32 SampleRate;
-        public UInt16 BitsPerSample;
-        public UInt16 BlockAlign;
         public UInt32 ByteRate;
-        public UInt32 DataOffset;
-        public UInt16 Width;
-        public UInt16 Height;
-        public UInt16 Planes;
-        public UInt16 BitCount;
-        public UInt32 Compression;
-        public UInt32 ImageSize;
-        public UInt32 MediaWriter;
-        public UInt32 YPelsPerMeter;
-        public UInt32 ColorsUsed;
-        public UInt32 ColorsImportant;
-        public UInt32 Reserved;
+        public UInt16 BlockAlign;
+        public UInt16 BitsPerSample;
+        public UInt16 ExtensionSize;
+        public UInt16 ValidBitsPerSample;
+        public UInt32 ChannelMask;
+        public UInt32 SubFormat1;
+        public UInt32 SubFormat2;
+        public UInt32 SubFormat3;
+        public UInt32 SubFormat4;
+        public UInt32 DataId;
+        public UInt32 DataSize;
 
         public PackedHeader() : base() {
         }

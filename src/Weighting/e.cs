@@ -1086,14 +1086,14 @@
     class IndexHeader
   {
     public uint HeaderField01;
-    public uint HeaderField02;
+    public uint DataOffset;
     public uint HeaderField03;
     public uint HeaderField04;
     public uint HeaderField05;
-    public uint HeaderField06;
-    public uint HeaderField07;
+    public uint Width;
+    public uint Height;
     public uint HeaderField08;
-    public uint HeaderField09;
+    public uint BitCount;
     public uint HeaderField10;
     public uint HeaderField11;
     public uint HeaderField12;
@@ -1112,21 +1112,21 @@
   [StructLayout(LayoutKind.Sequential, Pack = 1)]
     class FileHeader
   {
-    public ushort RecordField01;
-    public uint RecordField02;
-    public ushort RecordField03;
-    public ushort RecordField04;
-    public uint RecordField05;
-    public uint RecordField06;
-    public int RecordField07;
-    public int RecordField08;
-    public ushort RecordField09;
-    public ushort RecordField10;
-    public uint RecordField11;
-    public uint RecordField12;
-    public uint RecordField13;
-    public uint RecordField14;
-    public uint RecordField15;
-    public uint RecordField16;
+    public ushort Signature;
+    public uint FileSize;
+    public ushort Reserved1;
+    public ushort Reserved2;
+    public uint PixelOffset;
+    public uint HeaderSize;
+    public int Width;
+    public int Height;
+    public ushort Planes;
+    public ushort BitCount;
+    public uint Compression;
+    public uint ImageSize;
+    public uint XPelsPerMeter;
+    public uint YPelsPerMeter;
+    public uint ColorsUsed;
+    public uint ColorsImportant;
   }
   }
