@@ -45,49 +45,49 @@ namespace AudioChannels {
         private System.ComponentModel.Container components;
 
         [MethodImpl(MethodImplOptions.Synchronized)]
-        public void AddIndexChanged(IndexCallback i) {
-            this.indexChanged = (IndexCallback)Delegate.Combine(this.indexChanged, i);
+        public void AddIndexChanged(IndexCallback handler) {
+            this.indexChanged = (IndexCallback)Delegate.Combine(this.indexChanged, handler);
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
-        public void RemoveIndexChanged(IndexCallback i) {
-            this.indexChanged = (IndexCallback)Delegate.Remove(this.indexChanged, i);
+        public void RemoveIndexChanged(IndexCallback handler) {
+            this.indexChanged = (IndexCallback)Delegate.Remove(this.indexChanged, handler);
         }
 
-        protected void OnIndexChanged(Int32 i) {
-            IndexCallback j = this.indexChanged;
-            if ((j != null)) {
-                j.Invoke(i);
+        protected void OnIndexChanged(Int32 index) {
+            IndexCallback handler = this.indexChanged;
+            if ((handler != null)) {
+                handler.Invoke(index);
             }
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
-        public void AddStateChanged(FlagChangedHandler i) {
-            this.stateChanged = (FlagChangedHandler)Delegate.Combine(this.stateChanged, i);
+        public void AddStateChanged(FlagChangedHandler handler) {
+            this.stateChanged = (FlagChangedHandler)Delegate.Combine(this.stateChanged, handler);
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
-        public void RemoveStateChanged(FlagChangedHandler i) {
-            this.stateChanged = (FlagChangedHandler)Delegate.Remove(this.stateChanged, i);
+        public void RemoveStateChanged(FlagChangedHandler handler) {
+            this.stateChanged = (FlagChangedHandler)Delegate.Remove(this.stateChanged, handler);
         }
 
-        protected void OnStateChanged([MarshalAs(UnmanagedType.U1)] bool i) {
-            FlagChangedHandler j = this.stateChanged;
-            if ((j != null)) {
-                j.Invoke(i);
+        protected void OnStateChanged([MarshalAs(UnmanagedType.U1)] bool snap) {
+            FlagChangedHandler handler = this.stateChanged;
+            if ((handler != null)) {
+                handler.Invoke(snap);
             }
         }
 
         /// <summary>
         /// If adding to the container fails, the half-built control is disposed.
         /// </summary>
-        public AnglePositioner(IContainer i) : this() {
-            bool j = false;
+        public AnglePositioner(IContainer container) : this() {
+            bool added = false;
             try {
-                i.Add(this);
-                j = true;
+                container.Add(this);
+                added = true;
             } finally {
-                if (!(j)) {
+                if (!(added)) {
                     base.Dispose(true);
                 }
             }
@@ -130,14 +130,14 @@ namespace AudioChannels {
             }
         }
 
-        public void RaiseIndexChanged(int i) {
-            this.OnIndexChanged(i);
+        public void RaiseIndexChanged(int index) {
+            this.OnIndexChanged(index);
         }
 
         private void DisposeComponents() {
-            Container i = this.components;
-            if (i != null) {
-                i.Dispose();
+            Container container = this.components;
+            if (container != null) {
+                container.Dispose();
             }
         }
 
@@ -162,7 +162,7 @@ namespace AudioChannels {
         /// Four grid cells span the shorter side, so a 146 by 146 client area gives Scale 36.25
         /// with its center at 72.5.
         /// </summary>
-        private void HandleResize(Object i, EventArgs j) {
+        private void HandleResize(Object sender, EventArgs e) {
             this.MaxX = this.ClientSize.Width - 1;
             float height = this.ClientSize.Height - 1;
             this.MaxY = height;
@@ -171,20 +171,20 @@ namespace AudioChannels {
             this.CenterY = this.MaxY * 0.5f;
         }
 
-        private void HandlePaint(Object i, PaintEventArgs j) {
-            Brush l;
+        private void HandlePaint(Object sender, PaintEventArgs e) {
+            Brush brush;
             Pen gridPen = new Pen(Color.Gray);
             // Five lines at -2 to +2 Scale units mark the unit and double-radius grid.
             int step = -2;
             do {
                 float x = (float)((double)this.Scale * step + this.CenterX);
-                j.Graphics.DrawLine(gridPen, x, 0f, x, this.MaxY);
+                e.Graphics.DrawLine(gridPen, x, 0f, x, this.MaxY);
                 step = step + 1;
             } while (step <= 2);
             step = -2;
             do {
                 float y = (float)((double)this.Scale * step + this.CenterY);
-                j.Graphics.DrawLine(gridPen, 0f, y, this.MaxX, y);
+                e.Graphics.DrawLine(gridPen, 0f, y, this.MaxX, y);
                 step = step + 1;
             } while (step <= 2);
             gridPen.Dispose();
@@ -192,9 +192,9 @@ namespace AudioChannels {
             // The outer ring has radius 2 and the inner ring radius 1 in unit coordinates.
             float outerSize = this.Scale * 4f;
             double outerRadius = this.Scale * 2d;
-            j.Graphics.DrawEllipse(circlePen, (float)(this.CenterX - outerRadius), (float)(this.CenterY - outerRadius), outerSize, outerSize);
+            e.Graphics.DrawEllipse(circlePen, (float)(this.CenterX - outerRadius), (float)(this.CenterY - outerRadius), outerSize, outerSize);
             float innerSize = this.Scale * 2f;
-            j.Graphics.DrawEllipse(circlePen, (float)((double)this.CenterX - this.Scale), (float)((double)this.CenterY - this.Scale), innerSize, innerSize);
+            e.Graphics.DrawEllipse(circlePen, (float)((double)this.CenterX - this.Scale), (float)((double)this.CenterY - this.Scale), innerSize, innerSize);
             circlePen.Dispose();
             int count = this.Positions.Length;
             for (int k = 0; k < count; k++) {
@@ -204,25 +204,25 @@ namespace AudioChannels {
                 float y = (float)(this.CenterY - (double)point.Y * this.Scale);
                 if (k >= this.ActiveCount) {
                     if (this.PointEnabled[k]) {
-                        l = new SolidBrush(Color.FromArgb(0, 128, 0));
+                        brush = new SolidBrush(Color.FromArgb(0, 128, 0));
                     }
                     else {
-                        l = new SolidBrush(Color.FromArgb(128, 0, 0));
+                        brush = new SolidBrush(Color.FromArgb(128, 0, 0));
                     }
                 }
                 else if (this.PointEnabled[k]) {
-                    l = new SolidBrush(Color.FromArgb(0, 255, 0));
+                    brush = new SolidBrush(Color.FromArgb(0, 255, 0));
                 }
                 else {
-                    l = new SolidBrush(Color.FromArgb(255, 0, 0));
+                    brush = new SolidBrush(Color.FromArgb(255, 0, 0));
                 }
                 if (k != this.SelectedIndex) {
                     // The ellipse is 8 wide and HitRadius tall, which matches only while HitRadius
                     // stays 8.
-                    j.Graphics.FillEllipse(l, (float)(x - HitRadius * 0.5), (float)(y - HitRadius * 0.5), 8f, HitRadius);
+                    e.Graphics.FillEllipse(brush, (float)(x - HitRadius * 0.5), (float)(y - HitRadius * 0.5), 8f, HitRadius);
                 }
-                j.Graphics.DrawString(k.ToString(), this.labelFont, this.labelBrush, x, y);
-                l.Dispose();
+                e.Graphics.DrawString(k.ToString(), this.labelFont, this.labelBrush, x, y);
+                brush.Dispose();
             }
             int selected = this.SelectedIndex;
             // The selected point is drawn last in yellow so it sits on top of the others.
@@ -230,30 +230,30 @@ namespace AudioChannels {
                 PointF point = this.Positions[selected];
                 double y = this.CenterY - (double)point.Y * this.Scale;
                 double x = (double)point.X * this.Scale + this.CenterX;
-                j.Graphics.FillEllipse(Brushes.Yellow, (float)(x - HitRadius * 0.5), (float)(y - HitRadius * 0.5), 8f, HitRadius);
+                e.Graphics.FillEllipse(Brushes.Yellow, (float)(x - HitRadius * 0.5), (float)(y - HitRadius * 0.5), 8f, HitRadius);
             }
         }
 
-        private void HandleMouseDown(Object i, System.Windows.Forms.MouseEventArgs j) {
+        private void HandleMouseDown(Object sender, System.Windows.Forms.MouseEventArgs e) {
             int count = this.Positions.Length;
             int hit = -1;
             // The first point within HitRadius pixels of the cursor wins, so an overlapping point
             // with a lower index takes precedence.
             for (int k = 0; k < count; k++) {
                 PointF point = this.Positions[k];
-                float dx = (float)((float)j.X - ((double)point.X * this.Scale + this.CenterX));
-                float dy = (float)((float)j.Y - (this.CenterY - (double)point.Y * this.Scale));
+                float dx = (float)((float)e.X - ((double)point.X * this.Scale + this.CenterX));
+                float dy = (float)((float)e.Y - (this.CenterY - (double)point.Y * this.Scale));
                 if (Math.Sqrt((double)dx * dx + (double)dy * dy) <= HitRadius) {
                     hit = k;
                     break;
                 }
             }
             if (hit >= 0) {
-                if (j.Button == System.Windows.Forms.MouseButtons.Left) {
+                if (e.Button == System.Windows.Forms.MouseButtons.Left) {
                     this.SelectedIndex = hit;
                     this.SavedPoint = this.Positions[hit];
                     this.RaiseIndexChanged(hit);
-                } else if (j.Button == System.Windows.Forms.MouseButtons.Right) {
+                } else if (e.Button == System.Windows.Forms.MouseButtons.Right) {
                     this.PointEnabled[hit] = !this.PointEnabled[hit];
                     // A toggle sends -1, meaning no point is selected.
                     this.RaiseIndexChanged(-1);
@@ -263,79 +263,79 @@ namespace AudioChannels {
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        private unsafe bool SnapAxis(float* i, float j) {
+        private unsafe bool SnapAxis(float* coordinate, float target) {
             double tolerance = 0.1f;
-            if (*i > j - tolerance && *i <= j + tolerance) {
-                *i = j;
+            if (*coordinate > target - tolerance && *coordinate <= target + tolerance) {
+                *coordinate = target;
                 return true;
             }
-            float l = -j;
-            // The upper bound tolerance - j equals -j + tolerance, which mirrors the first test.
-            if (*i > l - tolerance && *i <= tolerance - j) {
-                *i = l;
+            float mirrored = -target;
+            // The upper bound tolerance - target equals -target + tolerance, which mirrors the first test.
+            if (*coordinate > mirrored - tolerance && *coordinate <= tolerance - target) {
+                *coordinate = mirrored;
                 return true;
             }
-            double k = j * 2d;
-            if (*i > k - tolerance && *i <= k + tolerance) {
-                *i = j * 2f;
+            double doubled = target * 2d;
+            if (*coordinate > doubled - tolerance && *coordinate <= doubled + tolerance) {
+                *coordinate = target * 2f;
                 return true;
             }
-            if (*i > l * 2d - tolerance && *i <= tolerance - k) {
-                *i = j * -2f;
+            if (*coordinate > mirrored * 2d - tolerance && *coordinate <= tolerance - doubled) {
+                *coordinate = target * -2f;
                 return true;
             }
             return false;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        private unsafe bool SnapPoint(float* i, float* j, float k, float l) {
-            float savedX = *i;
-            float savedY = *j;
+        private unsafe bool SnapPoint(float* x, float* y, float targetX, float targetY) {
+            float savedX = *x;
+            float savedY = *y;
             // The X snap can succeed while the Y snap fails, so the restore below undoes the
             // partial write.
-            if (this.SnapAxis(i, k) && this.SnapAxis(j, l)) {
+            if (this.SnapAxis(x, targetX) && this.SnapAxis(y, targetY)) {
                 return true;
             }
-            *i = savedX;
-            *j = savedY;
-            if (this.SnapAxis(i, l) && this.SnapAxis(j, k)) {
+            *x = savedX;
+            *y = savedY;
+            if (this.SnapAxis(x, targetY) && this.SnapAxis(y, targetX)) {
                 return true;
             }
-            *i = savedX;
-            *j = savedY;
+            *x = savedX;
+            *y = savedY;
             return false;
         }
 
-        private void HandleMouseLeave(Object i, EventArgs j) {
-            int k = this.SelectedIndex;
-            if (k >= 0) {
+        private void HandleMouseLeave(Object sender, EventArgs e) {
+            int selected = this.SelectedIndex;
+            if (selected >= 0) {
                 // Leaving the control mid-drag cancels it by restoring the position saved on
                 // mouse-down.
-                this.Positions[k] = this.SavedPoint;
+                this.Positions[selected] = this.SavedPoint;
                 this.SelectedIndex = -1;
                 this.Invalidate();
                 this.RaiseIndexChanged(-1);
             }
         }
 
-        private void HandleMouseUp(Object i, System.Windows.Forms.MouseEventArgs j) {
-            if (j.Button == System.Windows.Forms.MouseButtons.Left) {
+        private void HandleMouseUp(Object sender, System.Windows.Forms.MouseEventArgs e) {
+            if (e.Button == System.Windows.Forms.MouseButtons.Left) {
                 this.SelectedIndex = -1;
                 this.Invalidate();
                 this.RaiseIndexChanged(-1);
             }
         }
 
-        private void HandleKeyDown(Object i, System.Windows.Forms.KeyEventArgs j) {
+        private void HandleKeyDown(Object sender, System.Windows.Forms.KeyEventArgs e) {
             // Holding Shift turns snapping off and releasing it turns snapping back on.
-            if (j.KeyCode == System.Windows.Forms.Keys.ShiftKey) {
+            if (e.KeyCode == System.Windows.Forms.Keys.ShiftKey) {
                 this.SnapToDefaultPoints = false;
                 this.OnStateChanged(false);
             }
         }
 
-        private void HandleKeyUp(Object i, System.Windows.Forms.KeyEventArgs j) {
-            if (j.KeyCode == System.Windows.Forms.Keys.ShiftKey) {
+        private void HandleKeyUp(Object sender, System.Windows.Forms.KeyEventArgs e) {
+            if (e.KeyCode == System.Windows.Forms.Keys.ShiftKey) {
                 this.SnapToDefaultPoints = true;
                 this.OnStateChanged(true);
             }
@@ -344,8 +344,8 @@ namespace AudioChannels {
         /// <summary>
         /// Managed components are released only on an explicit dispose.
         /// </summary>
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool i) {
-            if (i) {
+        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
+            if (disposing) {
                 try {
                     this.DisposeComponents();
                     this.labelFont?.Dispose();

@@ -70,16 +70,16 @@ namespace Collation
     internal static readonly int[] IndexTable = { -1, -1, -1, -1, 2, 4, 6, 8, -1, -1, -1, -1, 2, 4, 6, 8 };
 
     /// <summary>
-    /// Decodes one 36-byte ADPCM frame at p0 into 64 samples at p1: the header's int16 sample, then
+    /// Decodes one 36-byte ADPCM frame at source into 64 samples: the header's int16 sample, then
     /// the 4-bit codes low nibble first, skipping the first, each expanded from the header's step
     /// index.
     /// </summary>
-    public static unsafe void DecodeFrame(uint* p0, short* p1)
+    public static unsafe void DecodeFrame(uint* source, short* samples)
     {
-      byte* frame = (byte*)p0;
+      byte* frame = (byte*)source;
       int sample = *(short*)frame;
       int index = Math.Min((int)frame[2], 88);
-      p1[0] = (short)sample;
+      samples[0] = (short)sample;
       for (int n = 1; n < 64; n++)
       {
         int code = frame[4 + n / 2] >> ((n & 1) << 2) & 15;
@@ -99,18 +99,18 @@ namespace Collation
         }
         sample = Math.Max(-32768, Math.Min(32767, (code & 8) != 0 ? sample - diff : sample + diff));
         index = Math.Max(0, Math.Min(88, index + IndexTable[code]));
-        p1[n] = (short)sample;
+        samples[n] = (short)sample;
       }
     }
 
     /// <summary>
-    /// Lays one channel's 64 samples at p1 into the interleaved output at p0, p2 channels apart.
+    /// Lays one channel's 64 samples into the interleaved output, one every channels shorts.
     /// </summary>
-    public static unsafe void InterleaveFrame(short* p0, short* p1, uint p2)
+    public static unsafe void InterleaveFrame(short* output, short* samples, uint channels)
     {
       for (uint n = 0u; n < 64u; n++)
       {
-        p0[n * p2] = p1[n];
+        output[n * channels] = samples[n];
       }
     }
 
@@ -146,16 +146,16 @@ namespace Collation
     }
 
     /// <summary>
-    /// Runs p1 bytes at p0 through the MSB-first CRC table, starting from p2; the caller starts
+    /// Runs length bytes at data through the MSB-first CRC table, starting from crc; the caller starts
     /// with 0xFFFFFFFF and complements the result.
     /// </summary>
-    public static unsafe uint ComputeChecksum(byte* p0, uint p1, uint p2)
+    public static unsafe uint ComputeChecksum(byte* data, uint length, uint crc)
     {
-      for (uint index = 0u; index < p1; index++)
+      for (uint index = 0u; index < length; index++)
       {
-        p2 = CrcTable[(p2 >> 24) ^ p0[index]] ^ (p2 << 8);
+        crc = CrcTable[(crc >> 24) ^ data[index]] ^ (crc << 8);
       }
-      return p2;
+      return crc;
     }
 
     internal static unsafe int ReleaseBlock(void* i)
@@ -195,12 +195,11 @@ namespace Collation
     }
 
     /// <summary>
-    /// Fills 256 entries of an MSB-first CRC-32 table with the polynomial 0x04C11DB7 (79764919). i
+    /// Fills 256 entries of an MSB-first CRC-32 table with the polynomial 0x04C11DB7 (79764919). table
     /// must have room for 256 uints. Example: table[0] is 0 and table[1] is 0x04C11DB7.
     /// </summary>
-    internal unsafe static uint* BuildCrcTable(uint* i)
+    internal unsafe static uint* BuildCrcTable(uint* table)
     {
-      uint* table = (uint*)i;
       for (uint index = 0u; index < 256u; index++)
       {
         uint crc = index << 24;
@@ -217,16 +216,16 @@ namespace Collation
         }
         table[index] = crc;
       }
-      return i;
+      return table;
     }
 
     /// <summary>
     /// Rounds up to a multiple of 2048: 1 gives 2048, 2048 stays 2048 and 0 stays 0. Values above
     /// 4294965248 wrap to 0.
     /// </summary>
-    internal static uint AlignTo2048(uint i)
+    internal static uint AlignTo2048(uint size)
     {
-      return unchecked((i + (uint)2047) & (uint)4294965248);
+      return unchecked((size + (uint)2047) & (uint)4294965248);
     }
 
     /// <summary>
@@ -234,22 +233,22 @@ namespace Collation
     /// rejected, including '/', space and bytes above 127, which are negative here.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool IsFileNameChar(sbyte i)
+    internal static bool IsFileNameChar(sbyte c)
     {
       int num;
-      if (unchecked(i >= 65 && i <= 90))
+      if (unchecked(c >= 65 && c <= 90))
       {
         num = 1;
       }
       else
       {
-        if (unchecked(i >= 97 && i <= 122))
+        if (unchecked(c >= 97 && c <= 122))
         {
           num = 1;
         }
         else
         {
-          switch (unchecked((int)i))
+          switch (unchecked((int)c))
           {
             case 92:
             case 95:
@@ -259,13 +258,13 @@ namespace Collation
             }
             default:
             {
-              if (unchecked(i >= 48 && i <= 57))
+              if (unchecked(c >= 48 && c <= 57))
               {
                 num = 1;
               }
               else
               {
-                switch (unchecked((int)i))
+                switch (unchecked((int)c))
                 {
                   case 37:
                   case 46:
@@ -288,34 +287,34 @@ namespace Collation
       return (unchecked((byte)num) != 0);
     }
 
-    internal static sbyte ToLowerAscii(sbyte i)
+    internal static sbyte ToLowerAscii(sbyte c)
     {
       int num;
-      // i + 191 as a byte falls in 0..25 only for 65..90, so only 'A' to 'Z' change. Example: 65
+      // c + 191 as a byte falls in 0..25 only for 65..90, so only 'A' to 'Z' change. Example: 65
       // becomes 97.
-      if (unchecked((byte)(i + 191) <= 25u))
+      if (unchecked((byte)(c + 191) <= 25u))
       {
-        num = unchecked((int)checked((sbyte)(unchecked(((int)i) + 32u))));
+        num = unchecked((int)checked((sbyte)(unchecked(((int)c) + 32u))));
       }
       else
       {
-        num = unchecked((int)i);
+        num = unchecked((int)c);
       }
       return (sbyte)num;
     }
 
-    internal static void FindGapOffset(SortedDictionary<ulong, FileDragging.IndexEntry> i, uint j, ref uint k, ref uint l, ref uint @as)
+    internal static void FindGapOffset(SortedDictionary<ulong, FileDragging.IndexEntry> sorted, uint length, ref uint partition, ref uint offset, ref uint freeLength)
     {
-      SortedDictionary<ulong, FileDragging.IndexEntry>.ValueCollection.Enumerator enumerator = i.Values.GetEnumerator();
+      SortedDictionary<ulong, FileDragging.IndexEntry>.ValueCollection.Enumerator enumerator = sorted.Values.GetEnumerator();
       while (enumerator.MoveNext())
       {
         FileDragging.IndexEntry current = enumerator.Current;
         uint num;
-        if (current.Partition == k)
+        if (current.Partition == partition)
         {
-          num = unchecked(current.Offset - l);
-          @as = num;
-          if (num >= j)
+          num = unchecked(current.Offset - offset);
+          freeLength = num;
+          if (num >= length)
           {
             return;
           }
@@ -324,47 +323,47 @@ namespace Collation
         {
           // The entry lies in a later partition, so the gap is the rest of the current one.
           // 157286400 is 150 * 1024 * 1024 bytes, the partition size used throughout.
-          num = unchecked(157286400u - l);
-          @as = num;
-          if (num >= j)
+          num = unchecked(157286400u - offset);
+          freeLength = num;
+          if (num >= length)
           {
             return;
           }
           // The scan moves to the entry's partition and starts again at offset 0.
-          k = current.Partition;
-          l = 0u;
+          partition = current.Partition;
+          offset = 0u;
         }
         // The next candidate start is this entry's end rounded up to 2048. Example: Offset 4096
         // and Length 100 give 6144.
-        l = unchecked(current.Offset + current.Length + 2047u & 4294965248u);
+        offset = unchecked(current.Offset + current.Length + 2047u & 4294965248u);
       }
       // This is the space after the last entry. If it is too small, the result is offset 0 of the
       // next partition, with a whole partition as the gap.
-      uint num2 = unchecked(157286400u - l);
-      @as = num2;
-      if (num2 < j)
+      uint num2 = unchecked(157286400u - offset);
+      freeLength = num2;
+      if (num2 < length)
       {
-        k = unchecked(k + 1u);
-        l = 0u;
-        @as = ((uint)157286400);
+        partition = unchecked(partition + 1u);
+        offset = 0u;
+        freeLength = ((uint)157286400);
       }
     }
 
     /// <summary>
-    /// Returns the last entry in key order whose Length is at most j, which need not be the longest
+    /// Returns the last entry in key order whose Length is at most maximumLength, which need not be the longest
     /// such entry. The result is null when none qualifies or the dictionary is empty.
     /// </summary>
-    internal static FileDragging.IndexEntry FindFloorEntry(SortedDictionary<ulong, FileDragging.IndexEntry> i, uint j)
+    internal static FileDragging.IndexEntry FindFloorEntry(SortedDictionary<ulong, FileDragging.IndexEntry> sorted, uint maximumLength)
     {
       FileDragging.IndexEntry current;
       FileDragging.IndexEntry found = null;
-      SortedDictionary<ulong, FileDragging.IndexEntry>.ValueCollection.Enumerator enumerator = i.Values.GetEnumerator();
+      SortedDictionary<ulong, FileDragging.IndexEntry>.ValueCollection.Enumerator enumerator = sorted.Values.GetEnumerator();
       if (enumerator.MoveNext())
       {
         do
         {
           current = enumerator.Current;
-          if (current.Length <= j)
+          if (current.Length <= maximumLength)
           {
             found = current;
           }
@@ -378,10 +377,10 @@ namespace Collation
     /// Rewrites a raw image at the reader's position as a 4-bytes-per-pixel bitmap whose pixels
     /// start at 56. Example: 64 wide by 32 high gives 8192 bytes of pixels and a file size of 8248.
     /// </summary>
-    internal static void WriteBitmap(BinaryWriter i, BinaryReader j, FileDragging.IndexEntry k)
+    internal static void WriteBitmap(BinaryWriter writer, BinaryReader reader, FileDragging.IndexEntry entry)
     {
-      long start = j.BaseStream.Position;
-      Keys.IndexHeader source = ReadBitmapHeader(j);
+      long start = reader.BaseStream.Position;
+      Keys.IndexHeader source = ReadBitmapHeader(reader);
       DragHost.FileHeader header = new DragHost.FileHeader();
       header.Signature = 19778;
       uint imageSize = unchecked(source.Height * source.Width * 4u);
@@ -394,57 +393,57 @@ namespace Collation
       header.Height = (-(int)source.Height);
       header.Planes = 1;
       header.BitCount = unchecked((ushort)source.BitCount);
-      WriteBitmapHeader(i, header);
+      WriteBitmapHeader(writer, header);
       // DataOffset is the pixel data offset counted from the start of the source header.
-      j.BaseStream.Position = source.DataOffset + start;
+      reader.BaseStream.Position = source.DataOffset + start;
       // This seek is absolute, so the writer must be at offset 0 when the header is written.
-      i.BaseStream.Position = (long)header.PixelOffset;
+      writer.BaseStream.Position = (long)header.PixelOffset;
       uint row = 0u;
       while (row < source.Height)
       {
         // Each row is width * 4 bytes.
-        byte[] bytes = j.ReadBytes((int)source.Width << 2);
-        i.Write(bytes);
+        byte[] bytes = reader.ReadBytes((int)source.Width << 2);
+        writer.Write(bytes);
         row = unchecked(row + 1u);
       }
     }
 
-    internal static Keys.IndexHeader ReadBitmapHeader(BinaryReader i)
+    internal static Keys.IndexHeader ReadBitmapHeader(BinaryReader reader)
     {
       // Reads exactly the struct's marshalled size through a pinned buffer, and the handle is
       // freed before returning.
-      GCHandle gCHandle = GCHandle.Alloc(i.ReadBytes(Marshal.SizeOf(typeof(Keys.IndexHeader))), GCHandleType.Pinned);
+      GCHandle gCHandle = GCHandle.Alloc(reader.ReadBytes(Marshal.SizeOf(typeof(Keys.IndexHeader))), GCHandleType.Pinned);
       Keys.IndexHeader result = (Keys.IndexHeader)Marshal.PtrToStructure(gCHandle.AddrOfPinnedObject(), typeof(Keys.IndexHeader));
       gCHandle.Free();
       return result;
     }
 
-    internal static void WriteBitmapHeader(BinaryWriter i, DragHost.FileHeader j)
+    internal static void WriteBitmapHeader(BinaryWriter writer, DragHost.FileHeader header)
     {
       byte[] array = new byte[checked(Marshal.SizeOf(typeof(DragHost.FileHeader)))];
       GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
       IntPtr ptr = gCHandle.AddrOfPinnedObject();
-      Marshal.StructureToPtr(j, ptr, fDeleteOld: true);
+      Marshal.StructureToPtr(header, ptr, fDeleteOld: true);
       gCHandle.Free();
-      i.Write(array, 0, Marshal.SizeOf(typeof(DragHost.FileHeader)));
+      writer.Write(array, 0, Marshal.SizeOf(typeof(DragHost.FileHeader)));
     }
 
-    internal static void ConvertSubtitles(BinaryWriter i, BinaryReader j, FileDragging.IndexEntry k)
+    internal static void ConvertSubtitles(BinaryWriter writer, BinaryReader reader, FileDragging.IndexEntry entry)
     {
       Console.WriteLine("ExtractSami");
       // These reads start wherever the reader is, which must be the start of the entry's header.
       // Nine ints and a float after these fields are skipped.
-      uint sampleRate = unchecked((uint)j.ReadInt32());
-      j.ReadInt32();
-      int sampleCount = j.ReadInt32();
-      uint samplesPerBlock = unchecked((uint)j.ReadInt32());
+      uint sampleRate = unchecked((uint)reader.ReadInt32());
+      reader.ReadInt32();
+      int sampleCount = reader.ReadInt32();
+      uint samplesPerBlock = unchecked((uint)reader.ReadInt32());
       for (int skipped = 0; skipped < 9; skipped++)
       {
-        j.ReadInt32();
+        reader.ReadInt32();
       }
-      j.ReadSingle();
+      reader.ReadSingle();
       // Blocks start 1024 bytes into the entry.
-      long position = unchecked(k.Offset + 1024u);
+      long position = unchecked(entry.Offset + 1024u);
 
       XmlDocument xmlDocument = new XmlDocument();
       XmlElement xmlElement = xmlDocument.CreateElement("SAMI");
@@ -474,27 +473,27 @@ namespace Collation
       }
 
       uint elapsed = 0u;
-      DragHost.SyncWriter writer = new DragHost.SyncWriter(xmlElement4);
+      DragHost.SyncWriter syncWriter = new DragHost.SyncWriter(xmlElement4);
       UTF8Encoding uTF8Encoding = new UTF8Encoding();
-      while (position < (long)unchecked(k.Length + k.Offset))
+      while (position < (long)unchecked(entry.Length + entry.Offset))
       {
         // Every block has a 16-byte header of type, size and two ignored ints. The next block
         // starts size + 16 bytes on, whatever is read below.
-        j.BaseStream.Position = position;
-        uint blockType = unchecked((uint)j.ReadInt32());
-        uint blockSize = unchecked((uint)j.ReadInt32());
-        j.ReadInt32();
-        j.ReadInt32();
+        reader.BaseStream.Position = position;
+        uint blockType = unchecked((uint)reader.ReadInt32());
+        uint blockSize = unchecked((uint)reader.ReadInt32());
+        reader.ReadInt32();
+        reader.ReadInt32();
         position += unchecked(blockSize + 16u);
-        uint marker = unchecked((uint)j.ReadInt32());
+        uint marker = unchecked((uint)reader.ReadInt32());
         // A block opening with this value carries an extra sub-chunk. The sub-chunk is skipped by
         // its own size, and the value after it is read as the marker instead.
         if (marker == 1128877637u)
         {
-          j.ReadInt32();
-          uint skipSize = unchecked((uint)j.ReadInt32());
-          j.BaseStream.Seek(unchecked(skipSize - 4u), SeekOrigin.Current);
-          marker = unchecked((uint)j.ReadInt32());
+          reader.ReadInt32();
+          uint skipSize = unchecked((uint)reader.ReadInt32());
+          reader.BaseStream.Seek(unchecked(skipSize - 4u), SeekOrigin.Current);
+          marker = unchecked((uint)reader.ReadInt32());
         }
         if (blockType == 0u)
         {
@@ -508,15 +507,15 @@ namespace Collation
         {
           continue;
         }
-        j.ReadInt32();
-        uint textLength = unchecked((uint)j.ReadInt32());
+        reader.ReadInt32();
+        uint textLength = unchecked((uint)reader.ReadInt32());
         // Text claimed longer than the rest of the block is skipped rather than read into the next
         // block.
-        if (textLength > position - j.BaseStream.Position)
+        if (textLength > position - reader.BaseStream.Position)
         {
           continue;
         }
-        byte[] bytes = j.ReadBytes(unchecked((int)textLength));
+        byte[] bytes = reader.ReadBytes(unchecked((int)textLength));
         string text = uTF8Encoding.GetString(bytes, 0, bytes.Length);
         // Splitting on '\r' alone leaves a '\n' at the start of the next piece. int.Parse accepts
         // that leading white space on language lines.
@@ -552,21 +551,21 @@ namespace Collation
             }
             // Elapsed samples become rounded milliseconds: 640 samples at 32000 per second give
             // 20.
-            writer.AddLine(language, new string(chars), (int)Math.Round(elapsed * 1000.0 / sampleRate));
+            syncWriter.AddLine(language, new string(chars), (int)Math.Round(elapsed * 1000.0 / sampleRate));
           }
         }
       }
-      writer.WriteSync();
-      xmlDocument.Save(i.BaseStream);
+      syncWriter.WriteSync();
+      xmlDocument.Save(writer.BaseStream);
     }
 
     /// <summary>
     /// The hash of a file name: the CRC-32 of its bytes lower-cased, started at 0xFFFFFFFF and
     /// complemented.
     /// </summary>
-    internal unsafe static uint HashFileName(string i)
+    internal unsafe static uint HashFileName(string name)
     {
-      byte[] bytes = Encoding.ASCII.GetBytes(i);
+      byte[] bytes = Encoding.ASCII.GetBytes(name);
       for (int index = 0; index < bytes.Length; index++)
       {
         bytes[index] = unchecked((byte)ToLowerAscii(unchecked((sbyte)bytes[index])));
@@ -578,64 +577,65 @@ namespace Collation
     }
 
     /// <summary>
-    /// Reads the next audio block (type 0) from position j on, before k: its data, every channel's
-    /// part in turn. j moves past the block; null when no audio block is left.
+    /// Reads the next audio block (type 0) from position on, before end: its data, every
+    /// channel's part in turn. position moves past the block; null when no audio block is left.
     /// </summary>
-    internal static byte[] ReadAudioBlock(BinaryReader i, ref long j, long k)
+    internal static byte[] ReadAudioBlock(BinaryReader reader, ref long position, long end)
     {
-      while (j < k)
+      while (position < end)
       {
         // A block is type, size and two ints, then size bytes; audio has a 16-byte sub-header
         // that starts with the data size.
-        i.BaseStream.Position = j;
-        uint blockType = unchecked((uint)i.ReadInt32());
-        uint blockSize = unchecked((uint)i.ReadInt32());
-        j += blockSize + 16L;
+        reader.BaseStream.Position = position;
+        uint blockType = unchecked((uint)reader.ReadInt32());
+        uint blockSize = unchecked((uint)reader.ReadInt32());
+        position += blockSize + 16L;
         if (blockType == 0u)
         {
-          i.BaseStream.Position += 8L;
-          int dataSize = i.ReadInt32();
-          i.BaseStream.Position += 12L;
-          return i.ReadBytes(dataSize);
+          reader.BaseStream.Position += 8L;
+          int dataSize = reader.ReadInt32();
+          reader.BaseStream.Position += 12L;
+          return reader.ReadBytes(dataSize);
         }
       }
       return null;
     }
 
     /// <summary>
-    /// Decodes channel k of an audio block i of j channels into l, one sample every m shorts.
+    /// Decodes a channel of an audio block of channels channels into output, one sample every stride
+    /// shorts.
     /// </summary>
-    internal unsafe static void DecodeChannel(byte[] i, uint j, uint k, short* l, uint m)
+    internal unsafe static void DecodeChannel(byte[] block, uint channels, uint channel, short* output, uint stride)
     {
-      uint part = (uint)i.Length / j;
+      uint part = (uint)block.Length / channels;
       short* samples = stackalloc short[64];
-      fixed (byte* data = i)
+      fixed (byte* data = block)
       {
         for (uint frame = 0u; frame < part / 36u; frame++)
         {
-          DecodeFrame((uint*)(data + k * part + frame * 36u), samples);
-          InterleaveFrame(l + frame * 64u * m, samples, m);
+          DecodeFrame((uint*)(data + channel * part + frame * 36u), samples);
+          InterleaveFrame(output + frame * 64u * stride, samples, stride);
         }
       }
     }
 
     /// <summary>
-    /// Writes the .mul entry k, with the reader at its start and the writer at 0, as a
+    /// Writes the .mul entry, with the reader at its start and the writer at 0, as a
     /// WAVE_FORMAT_EXTENSIBLE .wav: the header, then each audio block's channels interleaved as
     /// 16-bit samples.
     /// </summary>
-    internal unsafe static void WriteWave(BinaryWriter i, BinaryReader j, FileDragging.IndexEntry k)
+    internal unsafe static void WriteWave(BinaryWriter writer, BinaryReader reader, FileDragging.IndexEntry entry)
     {
-      uint sampleRate = unchecked((uint)j.ReadInt32());
-      j.ReadInt32();
-      j.ReadInt32();
-      uint channels = unchecked((uint)j.ReadInt32());
+      uint sampleRate = unchecked((uint)reader.ReadInt32());
+      reader.ReadInt32();
+      reader.ReadInt32();
+      uint channels = unchecked((uint)reader.ReadInt32());
       Headers.PackedHeader header = new Headers.PackedHeader();
-      i.BaseStream.Position = GetStructSize(header);
+      writer.BaseStream.Position = GetStructSize(header);
       uint dataSize = 0u;
-      long position = k.Offset + 2048L;
+      long position = entry.Offset + 2048L;
       byte[] block;
-      while ((block = ReadAudioBlock(j, ref position, (long)k.Offset + k.Length)) != null)
+      while ((block = ReadAudioBlock(reader, ref position, (long)entry.Offset + entry.Length)) != null)
       {
         short[] output = new short[(uint)block.Length / channels / 36u * 64u * channels];
         fixed (short* pcm = output)
@@ -647,7 +647,7 @@ namespace Collation
         }
         byte[] bytes = new byte[output.Length * 2];
         Buffer.BlockCopy(output, 0, bytes, 0, bytes.Length);
-        i.Write(bytes);
+        writer.Write(bytes);
         dataSize += (uint)bytes.Length;
       }
       // The fields in order: "RIFF", size, "WAVE", "fmt ", 40, WAVE_FORMAT_EXTENSIBLE, channels,
@@ -673,21 +673,21 @@ namespace Collation
       header.SubFormat4 = 0x719B3800u;
       header.DataId = 0x61746164u;
       header.DataSize = dataSize;
-      i.BaseStream.Position = 0L;
-      WriteStruct(i, header);
+      writer.BaseStream.Position = 0L;
+      WriteStruct(writer, header);
     }
 
-    internal static void WriteStruct(BinaryWriter i, Headers.PackedHeader j)
+    internal static void WriteStruct(BinaryWriter writer, Headers.PackedHeader header)
     {
       byte[] array = new byte[checked(Marshal.SizeOf(typeof(Headers.PackedHeader)))];
       GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
       IntPtr ptr = gCHandle.AddrOfPinnedObject();
-      Marshal.StructureToPtr(j, ptr, fDeleteOld: true);
+      Marshal.StructureToPtr(header, ptr, fDeleteOld: true);
       gCHandle.Free();
-      i.Write(array, 0, Marshal.SizeOf(typeof(Headers.PackedHeader)));
+      writer.Write(array, 0, Marshal.SizeOf(typeof(Headers.PackedHeader)));
     }
 
-    internal static int GetStructSize(Headers.PackedHeader i)
+    internal static int GetStructSize(Headers.PackedHeader header)
     {
       // The size comes from the type; the argument is never read.
       return Marshal.SizeOf(typeof(Headers.PackedHeader));

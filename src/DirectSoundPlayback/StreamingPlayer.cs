@@ -31,14 +31,14 @@ namespace DirectSoundPlayback {
             StreamingPlayer.ChunkSize = StreamingPlayer.BufferBytes / StreamingPlayer.NotifyCount;
         }
 
-        public StreamingPlayer(Device i, EntryReader j, [MarshalAs(UnmanagedType.U1)] bool k) : base() {
+        public StreamingPlayer(Device device, EntryReader source, [MarshalAs(UnmanagedType.U1)] bool looping) : base() {
             this.playbackThread = new Thread(new ParameterizedThreadStart(StreamingPlayer.ThreadProc));
-            this.device = i;
-            this.Looping = k;
-            this.Source = j;
+            this.device = device;
+            this.Looping = looping;
+            this.Source = source;
             // With no channels, no buffers or events are created, so Stop and the playback loop
             // would index null arrays.
-            if (0 != j.ChannelCount) {
+            if (0 != source.ChannelCount) {
                 this.playbackThread.IsBackground = true;
                 this.playbackThread.Priority = ThreadPriority.Highest;
                 WaveFormat format = new WaveFormat();
@@ -46,7 +46,7 @@ namespace DirectSoundPlayback {
                 format.Channels = 1;
                 // Each buffer holds one channel as mono 16-bit PCM, so AverageBytesPerSecond is
                 // twice the sample rate.
-                format.SamplesPerSecond = (int)j.SampleRate;
+                format.SamplesPerSecond = (int)source.SampleRate;
                 int bytesPerSample = format.BitsPerSample / 8;
                 format.BlockAlign = (short)(format.Channels * bytesPerSample);
                 format.AverageBytesPerSecond = format.SamplesPerSecond * format.BlockAlign;
@@ -58,12 +58,12 @@ namespace DirectSoundPlayback {
                     description.ControlVolume = true;
                     description.CanGetCurrentPosition = true;
                     description.BufferBytes = 65536;
-                    uint count = j.ChannelCount;
+                    uint count = source.ChannelCount;
                     this.notifyEvents = new AutoResetEvent[count];
                     this.Buffers = new Buffer[count];
                     this.Buffers3D = new Buffer3D[count];
-                    for (uint index = 0; index < j.ChannelCount; index++) {
-                        this.Buffers[index] = new Buffer(description, i);
+                    for (uint index = 0; index < source.ChannelCount; index++) {
+                        this.Buffers[index] = new Buffer(description, device);
                         this.Buffers3D[index] = new Buffer3D(this.Buffers[index]);
                         this.notifyEvents[index] = new AutoResetEvent(false);
                         BufferPositionNotify[] positions = new BufferPositionNotify[StreamingPlayer.NotifyCount];
@@ -146,8 +146,8 @@ namespace DirectSoundPlayback {
             }
         }
 
-        public static void ThreadProc(Object i) {
-            ((StreamingPlayer)i).RunPlaybackLoop();
+        public static void ThreadProc(Object player) {
+            ((StreamingPlayer)player).RunPlaybackLoop();
         }
     }
 }

@@ -15,33 +15,33 @@ namespace DragHost {
         public global::FileDragging.FileDataObject Data;
         public global::Ordering.DropEffectHandler Source;
 
-        public DragInitiator(global::FileDragging.FileDataObject i, Control j, global::Ordering.DropEffectHandler k) {
+        public DragInitiator(global::FileDragging.FileDataObject data, Control owner, global::Ordering.DropEffectHandler source) {
             this.DragThread = new Thread(new ParameterizedThreadStart(DragInitiator.ThreadProc));
             // DoDragDrop needs a single-threaded apartment.
             this.DragThread.SetApartmentState(ApartmentState.STA);
-            this.Owner = j;
-            this.Data = i;
-            this.Source = k;
-            bool l = false;
+            this.Owner = owner;
+            this.Data = data;
+            this.Source = source;
+            bool started = false;
             try {
                 // If Start throws, the finally block disposes the control, since no thread will
                 // ever use it.
                 this.DragThread.Start(this);
-                l = true;
+                started = true;
             } finally {
-                if (!(l)) {
+                if (!(started)) {
                     base.Dispose(true);
                 }
             }
         }
 
-        private void HandleGiveFeedback(Object i, System.Windows.Forms.GiveFeedbackEventArgs j) {
+        private void HandleGiveFeedback(Object sender, System.Windows.Forms.GiveFeedbackEventArgs e) {
         }
 
-        private void HandleQueryContinueDrag(Object i, System.Windows.Forms.QueryContinueDragEventArgs j) {
+        private void HandleQueryContinueDrag(Object sender, System.Windows.Forms.QueryContinueDragEventArgs e) {
             // Escape cancels the drag; otherwise the action the drag loop proposes stands.
-            if (j.EscapePressed) {
-                j.Action = DragAction.Cancel;
+            if (e.EscapePressed) {
+                e.Action = DragAction.Cancel;
             }
         }
 
@@ -78,8 +78,8 @@ namespace DragHost {
             Console.WriteLine("Main ended");
         }
 
-        private static void ThreadProc(Object i) {
-            ((DragInitiator)i).RunDrag();
+        private static void ThreadProc(Object initiator) {
+            ((DragInitiator)initiator).RunDrag();
         }
     }
 }

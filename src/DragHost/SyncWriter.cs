@@ -13,9 +13,9 @@ namespace DragHost {
         public int StartValue;
         public readonly Dictionary<int, LinkedList<String>> LinesByClass;
 
-        public SyncWriter(System.Xml.XmlNode i) : base() {
+        public SyncWriter(System.Xml.XmlNode rootNode) : base() {
             this.LinesByClass = new Dictionary<int, LinkedList<String>>();
-            this.RootNode = i;
+            this.RootNode = rootNode;
             this.StartValue = -1;
         }
 
@@ -23,19 +23,19 @@ namespace DragHost {
         /// A change of start value flushes the lines gathered so far under the old start before
         /// this line is recorded, so calls must arrive grouped by start value.
         /// </summary>
-        public void AddLine(int i, String j, int k) {
-            LinkedList<String> l = null;
-            if (this.StartValue != k) {
+        public void AddLine(int language, String line, int start) {
+            LinkedList<String> lines = null;
+            if (this.StartValue != start) {
                 this.WriteSync();
-                this.StartValue = k;
+                this.StartValue = start;
             }
 
-            if (!this.LinesByClass.TryGetValue(i, out l)) {
-                l = new LinkedList<String>();
-                this.LinesByClass.Add(i, l);
+            if (!this.LinesByClass.TryGetValue(language, out lines)) {
+                lines = new LinkedList<String>();
+                this.LinesByClass.Add(language, lines);
             }
 
-            l.AddLast(j);
+            lines.AddLast(line);
             return;
         }
 

@@ -20,17 +20,17 @@ namespace FileDragging {
         private bool prefixHash;
         private bool includeName;
 
-        public FileDataObject(Bigfile i, IEnumerable<IndexEntry> j, [MarshalAs(UnmanagedType.U1)] bool k, [MarshalAs(UnmanagedType.U1)] bool l, [MarshalAs(UnmanagedType.U1)] bool prefix, [MarshalAs(UnmanagedType.U1)] bool withName) : base() {
-            this.bigfile = i;
+        public FileDataObject(Bigfile bigfile, IEnumerable<IndexEntry> entries, [MarshalAs(UnmanagedType.U1)] bool convertAudio, [MarshalAs(UnmanagedType.U1)] bool convertImages, [MarshalAs(UnmanagedType.U1)] bool prefix, [MarshalAs(UnmanagedType.U1)] bool withName) : base() {
+            this.bigfile = bigfile;
             this.pendingFiles = new LinkedList<PendingFile>();
-            this.convertAudio = k;
-            this.convertImages = l;
+            this.convertAudio = convertAudio;
+            this.convertImages = convertImages;
             this.prefixHash = prefix;
             this.includeName = withName;
 
             // An audio entry yields two pending files, the WAV and the SMI, while every other
             // entry yields one.
-            foreach (IndexEntry entry in j) {
+            foreach (IndexEntry entry in entries) {
                 String[] names = this.GetFileNames(entry);
                 for (int n = 0; n < names.Length; n++) {
                     PendingFile pending = default(PendingFile);
@@ -54,21 +54,21 @@ namespace FileDragging {
             this.SetData(ClipboardFormats.InShellDragLoop, 1);
         }
 
-        public override void SetData(String i, Object j) {
-            base.SetData(i, j);
+        public override void SetData(String format, Object data) {
+            base.SetData(format, data);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         private bool IsInShellDragLoop() {
-            int i;
+            int inLoop;
             // Throws if the InShellDragLoop data is missing or is not an int.
             if ((int)base.GetData(ClipboardFormats.InShellDragLoop) == 0) {
-                i = 0;
+                inLoop = 0;
             }
             else {
-                i = 1;
+                inLoop = 1;
             }
-            return i != 0;
+            return inLoop != 0;
         }
 
         /// <summary>
@@ -87,50 +87,50 @@ namespace FileDragging {
             return full;
         }
 
-        private String BuildFileName(IndexEntry i, String j) {
-            String k = "";
-            String l = String.Format("{0:X8}", i.Hash);
+        private String BuildFileName(IndexEntry entry, String name) {
+            String fileName = "";
+            String hash = String.Format("{0:X8}", entry.Hash);
             // The hash prefix is added only when the name does not already start with it, as the
             // name of an entry without a known file name does.
-            if (!j.StartsWith(l) && this.prefixHash) {
-                k = k + l;
+            if (!name.StartsWith(hash) && this.prefixHash) {
+                fileName = fileName + hash;
             }
             // With both options off the result is empty and the temp path is the temp folder
             // itself.
             if (this.includeName) {
-                if (k.Length != 0) {
-                    k = k + "#";
+                if (fileName.Length != 0) {
+                    fileName = fileName + "#";
                 }
-                k = k + j;
+                fileName = fileName + name;
             }
-            return k;
+            return fileName;
         }
 
-        private String[] GetFileNames(IndexEntry i) {
-            String[] j;
-            String[] k;
+        private String[] GetFileNames(IndexEntry entry) {
+            String[] names;
+            String[] single;
             // Extension checks are case-sensitive, so ".MUL" and ".RAW" are copied raw.
-            if (this.convertAudio && i.Resource.DisplayPath.EndsWith(".mul")) {
-                j = new String[2];
-                j[0] = this.BuildFileName(i, i.Resource.DisplayPath.Replace(".mul", ".wav"));
-                j[1] = this.BuildFileName(i, i.Resource.DisplayPath.Replace(".mul", ".smi"));
-                return j;
+            if (this.convertAudio && entry.Resource.DisplayPath.EndsWith(".mul")) {
+                names = new String[2];
+                names[0] = this.BuildFileName(entry, entry.Resource.DisplayPath.Replace(".mul", ".wav"));
+                names[1] = this.BuildFileName(entry, entry.Resource.DisplayPath.Replace(".mul", ".smi"));
+                return names;
             }
-            if (this.convertImages && i.Resource.DisplayPath.EndsWith(".raw")) {
-                k = new String[1];
-                k[0] = this.BuildFileName(i, i.Resource.DisplayPath.Replace(".raw", ".bmp"));
-                return k;
+            if (this.convertImages && entry.Resource.DisplayPath.EndsWith(".raw")) {
+                single = new String[1];
+                single[0] = this.BuildFileName(entry, entry.Resource.DisplayPath.Replace(".raw", ".bmp"));
+                return single;
             }
-            k = new String[1];
-            k[0] = this.BuildFileName(i, i.Resource.DisplayPath);
-            return k;
+            single = new String[1];
+            single[0] = this.BuildFileName(entry, entry.Resource.DisplayPath);
+            return single;
         }
 
-        public override object GetData(String i) {
-            Object jo = base.GetData(i);
+        public override object GetData(String format) {
+            Object data = base.GetData(format);
             // Extraction happens once, on the first FileDrop request made outside the shell drag
             // loop; later requests return the same paths.
-            if (DataFormats.FileDrop.CompareTo(i) == 0 && !this.IsInShellDragLoop() && !this.extracted) {
+            if (DataFormats.FileDrop.CompareTo(format) == 0 && !this.IsInShellDragLoop() && !this.extracted) {
                 foreach (PendingFile pending in this.pendingFiles) {
                     IndexEntry entry = pending.Source;
                     String path = pending.TempPath;
@@ -172,7 +172,7 @@ namespace FileDragging {
                 }
                 this.extracted = true;
             }
-            return jo;
+            return data;
         }
 
         public struct PendingFile {
