@@ -412,19 +412,19 @@ namespace Collation
     {
       // Reads exactly the struct's marshalled size through a pinned buffer, and the handle is
       // freed before returning.
-      GCHandle gCHandle = GCHandle.Alloc(reader.ReadBytes(Marshal.SizeOf(typeof(Keys.IndexHeader))), GCHandleType.Pinned);
-      Keys.IndexHeader result = (Keys.IndexHeader)Marshal.PtrToStructure(gCHandle.AddrOfPinnedObject(), typeof(Keys.IndexHeader));
-      gCHandle.Free();
+      GCHandle handle = GCHandle.Alloc(reader.ReadBytes(Marshal.SizeOf(typeof(Keys.IndexHeader))), GCHandleType.Pinned);
+      Keys.IndexHeader result = (Keys.IndexHeader)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(Keys.IndexHeader));
+      handle.Free();
       return result;
     }
 
     internal static void WriteBitmapHeader(BinaryWriter writer, DragHost.FileHeader header)
     {
       byte[] array = new byte[checked(Marshal.SizeOf(typeof(DragHost.FileHeader)))];
-      GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
-      IntPtr ptr = gCHandle.AddrOfPinnedObject();
+      GCHandle handle = GCHandle.Alloc(array, GCHandleType.Pinned);
+      IntPtr ptr = handle.AddrOfPinnedObject();
       Marshal.StructureToPtr(header, ptr, fDeleteOld: true);
-      gCHandle.Free();
+      handle.Free();
       writer.Write(array, 0, Marshal.SizeOf(typeof(DragHost.FileHeader)));
     }
 
@@ -446,23 +446,23 @@ namespace Collation
       long position = unchecked(entry.Offset + 1024u);
 
       XmlDocument xmlDocument = new XmlDocument();
-      XmlElement xmlElement = xmlDocument.CreateElement("SAMI");
-      xmlDocument.AppendChild(xmlElement);
-      XmlElement xmlElement2 = xmlDocument.CreateElement("HEAD");
-      xmlDocument.DocumentElement.AppendChild(xmlElement2);
-      XmlElement xmlElement3 = xmlDocument.CreateElement("SAMIParam");
-      xmlElement2.AppendChild(xmlElement3);
+      XmlElement sami = xmlDocument.CreateElement("SAMI");
+      xmlDocument.AppendChild(sami);
+      XmlElement head = xmlDocument.CreateElement("HEAD");
+      xmlDocument.DocumentElement.AppendChild(head);
+      XmlElement samiParam = xmlDocument.CreateElement("SAMIParam");
+      head.AppendChild(samiParam);
       // Example: 441000 samples at 44100 per second give 10000 ms.
       int duration = (int)Math.Round((uint)sampleCount * 1000.0 / sampleRate);
-      XmlNode xmlNode = xmlDocument.CreateTextNode("\r\nProgram {(C) EIDOS}\r\nMedia {}\r\nMetrics {time:ms; duration:" + duration.ToString() + "}\r\nSpec {MSFT:1.0;}\r\n");
-      xmlElement3.AppendChild(xmlNode);
-      XmlElement xmlElement5 = xmlDocument.CreateElement("STYLE");
-      xmlElement5.SetAttribute("TYPE", "text/css");
-      xmlElement2.AppendChild(xmlElement5);
-      XmlElement xmlElement4 = xmlDocument.CreateElement("BODY");
-      xmlDocument.DocumentElement.AppendChild(xmlElement4);
-      XmlComment xmlComment = xmlDocument.CreateComment("\r\nP { font-family:sans-serif; color:white; }\r\n#Source { color: orange; font-family: arial; font-size: 12pt; }\r\n#Small { Name: SmallTxt; font-size: 8pt; color: yellow; }\r\n#Big { Name: BigTxt; font-size: 12pt; color: magenta; }\r\n.US { Name: English (US) captions; lang: en-US; SAMIType: CC; }\r\n.FR { Name: French captions; lang: fr; SAMIType: CC; }\r\n.DE { Name: German captions; lang: de; SAMIType: CC; }\r\n.IT { Name: Italian captions; lang: it; SAMIType: CC; }\r\n.ES { Name: Spanish captions; lang: es; SAMIType: CC; }\r\n.JA { Name: Japanese captions; lang: ja; SAMIType: CC; }\r\n.PT { Name: Portuges captions; lang: pt; SAMIType: CC; }\r\n.PL { Name: Polish captions; lang: pl; SAMIType: CC; }\r\n.GB { Name: English (GB) captions; lang: en-GB; SAMIType: CC; }\r\n");
-      xmlElement5.AppendChild(xmlComment);
+      XmlNode paramText = xmlDocument.CreateTextNode("\r\nProgram {(C) EIDOS}\r\nMedia {}\r\nMetrics {time:ms; duration:" + duration.ToString() + "}\r\nSpec {MSFT:1.0;}\r\n");
+      samiParam.AppendChild(paramText);
+      XmlElement style = xmlDocument.CreateElement("STYLE");
+      style.SetAttribute("TYPE", "text/css");
+      head.AppendChild(style);
+      XmlElement body = xmlDocument.CreateElement("BODY");
+      xmlDocument.DocumentElement.AppendChild(body);
+      XmlComment styleRules = xmlDocument.CreateComment("\r\nP { font-family:sans-serif; color:white; }\r\n#Source { color: orange; font-family: arial; font-size: 12pt; }\r\n#Small { Name: SmallTxt; font-size: 8pt; color: yellow; }\r\n#Big { Name: BigTxt; font-size: 12pt; color: magenta; }\r\n.US { Name: English (US) captions; lang: en-US; SAMIType: CC; }\r\n.FR { Name: French captions; lang: fr; SAMIType: CC; }\r\n.DE { Name: German captions; lang: de; SAMIType: CC; }\r\n.IT { Name: Italian captions; lang: it; SAMIType: CC; }\r\n.ES { Name: Spanish captions; lang: es; SAMIType: CC; }\r\n.JA { Name: Japanese captions; lang: ja; SAMIType: CC; }\r\n.PT { Name: Portuges captions; lang: pt; SAMIType: CC; }\r\n.PL { Name: Polish captions; lang: pl; SAMIType: CC; }\r\n.GB { Name: English (GB) captions; lang: en-GB; SAMIType: CC; }\r\n");
+      style.AppendChild(styleRules);
 
       // Languages[0] gets no encoding. encodings[n] comes from Languages[n + 1], and the number in
       // the text indexes encodings directly.
@@ -473,8 +473,8 @@ namespace Collation
       }
 
       uint elapsed = 0u;
-      DragHost.SyncWriter syncWriter = new DragHost.SyncWriter(xmlElement4);
-      UTF8Encoding uTF8Encoding = new UTF8Encoding();
+      DragHost.SyncWriter syncWriter = new DragHost.SyncWriter(body);
+      UTF8Encoding utf8 = new UTF8Encoding();
       while (position < (long)unchecked(entry.Length + entry.Offset))
       {
         // Every block has a 16-byte header of type, size and two ignored ints. The next block
@@ -516,7 +516,7 @@ namespace Collation
           continue;
         }
         byte[] bytes = reader.ReadBytes(unchecked((int)textLength));
-        string text = uTF8Encoding.GetString(bytes, 0, bytes.Length);
+        string text = utf8.GetString(bytes, 0, bytes.Length);
         // Splitting on '\r' alone leaves a '\n' at the start of the next piece. int.Parse accepts
         // that leading white space on language lines.
         string[] lines = text.Split(new char[] { '\r' }, StringSplitOptions.RemoveEmptyEntries);
@@ -680,10 +680,10 @@ namespace Collation
     internal static void WriteStruct(BinaryWriter writer, Headers.PackedHeader header)
     {
       byte[] array = new byte[checked(Marshal.SizeOf(typeof(Headers.PackedHeader)))];
-      GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
-      IntPtr ptr = gCHandle.AddrOfPinnedObject();
+      GCHandle handle = GCHandle.Alloc(array, GCHandleType.Pinned);
+      IntPtr ptr = handle.AddrOfPinnedObject();
       Marshal.StructureToPtr(header, ptr, fDeleteOld: true);
-      gCHandle.Free();
+      handle.Free();
       writer.Write(array, 0, Marshal.SizeOf(typeof(Headers.PackedHeader)));
     }
 

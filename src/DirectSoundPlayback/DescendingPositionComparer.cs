@@ -10,26 +10,26 @@ namespace DirectSoundPlayback
     {
         public int Compare(IndexEntry i, IndexEntry j)
         {
-            uint a, b;
-            uint c = i.Partition;
-            uint d = j.Partition;
-            if (c < d)
+            uint jOffset, iOffset;
+            uint iPartition = i.Partition;
+            uint jPartition = j.Partition;
+            if (iPartition < jPartition)
             {
                 return 1;
             }
-            else if (c > d)
+            else if (iPartition > jPartition)
             {
                 return -1;
             }
             else
             {
-                b = i.Offset;
-                a = j.Offset;
-                if (b < a)
+                iOffset = i.Offset;
+                jOffset = j.Offset;
+                if (iOffset < jOffset)
                 {
                     return 1;
                 }
-                else if (b > a)
+                else if (iOffset > jOffset)
                 {
                     return -1;
                 }
