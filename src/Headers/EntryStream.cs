@@ -1,51 +1,56 @@
-namespace Headers
-{
-  using System;
-
-  public partial class EntryStream
+  namespace Headers
   {
-    int headOffset;
+  using System;
+  using Ordering; // EntryReader
+  using FileDragging; // IndexEntry
+  using System.Collections.Generic;
 
-    /// <summary>
-    /// Gives this channel's decoded 16-bit PCM, block by block; past the entry's end the rest is
-    /// silence and each such read counts Cursor up by one.
-    /// </summary>
-    public override unsafe int Read(byte[] buffer, int offset, int count)
+  public partial class EntryStream : System.IO.Stream
+  {
+    EntryReader owner;
+    long dataStart;
+    int streamIndex;
+    readonly Queue<byte[]> buffers;
+    public int Cursor;
+
+    public EntryStream(EntryReader reader, int index)
     {
-      int done = 0;
-      while (done < count)
-      {
-        if (buffers.Count == 0)
-        {
-          byte[] block = Collation.SamiExtractor.ReadAudioBlock(owner.Reader, ref dataStart, (long)owner.Entry.Offset + owner.Entry.Length);
-          if (block == null)
-          {
-            Array.Clear(buffer, offset + done, count - done);
-            Cursor++;
-            return count;
-          }
-          short[] pcm = new short[(uint)block.Length / owner.ChannelCount / 36u * 64u];
-          fixed (short* output = pcm)
-          {
-            Collation.SamiExtractor.DecodeChannel(block, owner.ChannelCount, (uint)streamIndex, output, 1u);
-          }
-          byte[] bytes = new byte[pcm.Length * 2];
-          Buffer.BlockCopy(pcm, 0, bytes, 0, bytes.Length);
-          buffers.Enqueue(bytes);
-          continue;
-        }
-        byte[] head = buffers.Peek();
-        int chunk = Math.Min(count - done, head.Length - headOffset);
-        Array.Copy(head, headOffset, buffer, offset + done, chunk);
-        done += chunk;
-        headOffset += chunk;
-        if (headOffset == head.Length)
-        {
-          buffers.Dequeue();
-          headOffset = 0;
-        }
-      }
-      return count;
+      owner = reader;
+      // Stream data begins 2048 bytes past the entry's offset.
+      dataStart = (long)(reader.Entry.Offset + 2048);
+      streamIndex = index;
+      buffers = new Queue<byte[]>();
+      Cursor = 0;
+    }
+
+    public override void Write(byte[] buffer, int offset, int count)
+    {
+      throw new NotSupportedException();
+    }
+
+    public override bool CanRead { get { return true; } }
+    public override bool CanSeek { get { return false; } }
+    public override bool CanWrite { get { return false; } }
+    public override void Flush()
+    {
+    }
+
+    public override long Length { get { throw new NotSupportedException(); } }
+
+    public override long Position
+    {
+      get => throw new NotSupportedException();
+      set => throw new NotSupportedException();
+    }
+
+    public override long Seek(long offset, System.IO.SeekOrigin origin)
+    {
+      throw new NotSupportedException();
+    }
+
+    public override void SetLength(long value)
+    {
+      throw new NotSupportedException();
     }
   }
-}
+  }

@@ -1,0 +1,8 @@
+  namespace DirectSoundPlayback {
+
+  using System; //Exception
+
+  class InvalidFileException:System.Exception
+  {
+  }
+  }
