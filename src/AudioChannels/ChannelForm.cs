@@ -39,7 +39,7 @@ namespace AudioChannels {
 		private void DisposeComponents() {
 			System.ComponentModel.Container container = components;
 			if (container != null) {
-				((IDisposable)container).Dispose();
+				container.Dispose();
 			}
 		}
 
@@ -145,11 +145,7 @@ namespace AudioChannels {
 					}
 					// Volume is in hundredths of a decibel: distance 0.5 gives 0.0625 * -100 =
 					// about -6, distance 1 gives -100, and distance 2 gives -1600.
-					int attenuation =
-						(int)((Math.Pow(dist, 4) - 0)
-						/
-						(1 - 0)
-						* (-100) + 0);
+					int attenuation = (int)(Math.Pow(dist, 4) * -100);
 					// Only the direction reaches DirectSound; the unit vector keeps 3D distance
 					// rolloff from adding to the attenuation computed above.
 					currentPlayer.Buffers3D[i].Position = new Microsoft.DirectX.Vector3((float)(x / dist), 0, (float)(y / dist));
@@ -181,7 +177,6 @@ namespace AudioChannels {
 				EntryReader source = player.Source;
 				// 441000 samples at 44100 Hz give 10.00 s.
 				TimeSpan duration = TimeSpan.FromSeconds((double)source.SampleCount / source.SampleRate);
-				source = player.Source;
 				statusLabel.Text = string.Format("{0} channels, {1} Hz, {2:F2} s",
 				source.ChannelCount, source.SampleRate, duration.TotalSeconds);
 				pbPlayPosition.Value = 0;
@@ -204,7 +199,7 @@ namespace AudioChannels {
 			if (player != null) {
 				player.Stop();
 				currentPlayer = null;
-				this.SetPlayer((StreamingPlayer)null);
+				this.SetPlayer(null);
 			}
 		}
 
@@ -242,7 +237,7 @@ namespace AudioChannels {
 				listener.Position = pos;
 				listener.Orientation = orientation;
 			} finally {
-				if (bufferDescription != null) ((IDisposable)bufferDescription).Dispose();
+				if (bufferDescription != null) bufferDescription.Dispose();
 			}
 
 		}

@@ -625,13 +625,13 @@ namespace AudioChannels {
 			subItem.Font = this.fixedFont;
 			item.SubItems.Add(subItem);
 			subItem = new System.Windows.Forms.ListViewItem.ListViewSubItem();
-			System.ValueType crc32 = entry.Crc32;
-			System.ValueType originalCrc32 = entry.OriginalCrc32;
+			uint? crc32 = entry.Crc32;
+			uint? originalCrc32 = entry.OriginalCrc32;
 			// Green means the computed CRC32 equals the original value, red means they differ,
 			// black means only the computed one is known and dark grey means only the original is known.
 			if (crc32 != null && originalCrc32 != null) {
 				subItem.Text = string.Format("{0:X8}", crc32);
-				if ((uint)crc32 == (uint)originalCrc32) {
+				if (crc32 == originalCrc32) {
 					subItem.ForeColor = System.Drawing.Color.Green;
 				} else {
 					subItem.ForeColor = System.Drawing.Color.Red;

@@ -309,12 +309,10 @@ namespace Collation
       while (enumerator.MoveNext())
       {
         FileDragging.IndexEntry current = enumerator.Current;
-        uint num;
         if (current.Partition == partition)
         {
-          num = unchecked(current.Offset - offset);
-          freeLength = num;
-          if (num >= length)
+          freeLength = unchecked(current.Offset - offset);
+          if (freeLength >= length)
           {
             return;
           }
@@ -323,9 +321,8 @@ namespace Collation
         {
           // The entry lies in a later partition, so the gap is the rest of the current one.
           // 157286400 is 150 * 1024 * 1024 bytes, the partition size used throughout.
-          num = unchecked(157286400u - offset);
-          freeLength = num;
-          if (num >= length)
+          freeLength = unchecked(157286400u - offset);
+          if (freeLength >= length)
           {
             return;
           }
@@ -339,13 +336,12 @@ namespace Collation
       }
       // This is the space after the last entry. If it is too small, the result is offset 0 of the
       // next partition, with a whole partition as the gap.
-      uint num2 = unchecked(157286400u - offset);
-      freeLength = num2;
-      if (num2 < length)
+      freeLength = unchecked(157286400u - offset);
+      if (freeLength < length)
       {
         partition = unchecked(partition + 1u);
         offset = 0u;
-        freeLength = ((uint)157286400);
+        freeLength = 157286400u;
       }
     }
 

@@ -60,15 +60,8 @@ namespace FileDragging {
 
         [return: MarshalAs(UnmanagedType.U1)]
         private bool IsInShellDragLoop() {
-            int inLoop;
             // Throws if the InShellDragLoop data is missing or is not an int.
-            if ((int)base.GetData(ClipboardFormats.InShellDragLoop) == 0) {
-                inLoop = 0;
-            }
-            else {
-                inLoop = 1;
-            }
-            return inLoop != 0;
+            return (int)base.GetData(ClipboardFormats.InShellDragLoop) != 0;
         }
 
         /// <summary>
@@ -135,7 +128,7 @@ namespace FileDragging {
                     IndexEntry entry = pending.Source;
                     String path = pending.TempPath;
                     using (FileStream output = new FileStream(path, FileMode.Create)) {
-                        using (BinaryWriter writer = new BinaryWriter((Stream)output))
+                        using (BinaryWriter writer = new BinaryWriter(output))
                         using (BinaryReader reader = this.bigfile.GetPartition((int)entry.Partition).OpenReader((ulong)entry.Offset)) {
                             // The converter is chosen by the temp path's extension, as GetFileNames
                             // wrote it for a converted entry; any other entry is copied raw.
