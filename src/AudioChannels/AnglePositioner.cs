@@ -106,14 +106,14 @@ namespace AudioChannels {
                 // Raised during construction, before anyone can have subscribed, so no handler
                 // sees it.
                 this.OnStateChanged(true);
-                this.PointEnabled = new bool[8];
+                this.PointEnabled = new bool[PointCount];
                 int n = 0;
                 // All eight channels start enabled.
                 do {
                     this.PointEnabled[n] = true;
                     n = n + 1;
-                } while (n < 8);
-                this.Positions = new PointF[8];
+                } while (n < PointCount);
+                this.Positions = new PointF[PointCount];
                 this.Positions[0] = new PointF(-0.7071f, 0.7071f);
                 this.Positions[1] = new PointF(0.7071f, 0.7071f);
                 this.Positions[2] = new PointF(-0.7071f, -0.7071f);
@@ -217,9 +217,7 @@ namespace AudioChannels {
                     brush = new SolidBrush(Color.FromArgb(255, 0, 0));
                 }
                 if (k != this.SelectedIndex) {
-                    // The ellipse is 8 wide and HitRadius tall, which matches only while HitRadius
-                    // stays 8.
-                    e.Graphics.FillEllipse(brush, (float)(x - HitRadius * 0.5), (float)(y - HitRadius * 0.5), 8f, HitRadius);
+                    e.Graphics.FillEllipse(brush, (float)(x - HitRadius * 0.5), (float)(y - HitRadius * 0.5), HitRadius, HitRadius);
                 }
                 e.Graphics.DrawString(k.ToString(), this.labelFont, this.labelBrush, x, y);
                 brush.Dispose();
@@ -230,7 +228,7 @@ namespace AudioChannels {
                 PointF point = this.Positions[selected];
                 double y = this.CenterY - (double)point.Y * this.Scale;
                 double x = (double)point.X * this.Scale + this.CenterX;
-                e.Graphics.FillEllipse(Brushes.Yellow, (float)(x - HitRadius * 0.5), (float)(y - HitRadius * 0.5), 8f, HitRadius);
+                e.Graphics.FillEllipse(Brushes.Yellow, (float)(x - HitRadius * 0.5), (float)(y - HitRadius * 0.5), HitRadius, HitRadius);
             }
         }
 
@@ -362,7 +360,7 @@ namespace AudioChannels {
 
         static AnglePositioner() {
             PointCount = 8;
-            // Hit radius in pixels, also used as the drawn dot height.
+            // Hit radius in pixels, also used as the drawn dot's width and height.
             HitRadius = 8f;
         }
     }

@@ -44,8 +44,8 @@ namespace DirectSoundPlayback {
                 WaveFormat format = new WaveFormat();
                 format.BitsPerSample = 16;
                 format.Channels = 1;
-                // Each buffer holds one channel as mono 16-bit PCM, so AverageBytesPerSecond is
-                // twice the sample rate.
+                // The source's SampleRate is used as the sample rate for mono 16-bit PCM, so
+                // AverageBytesPerSecond is twice that value.
                 format.SamplesPerSecond = (int)source.SampleRate;
                 int bytesPerSample = format.BitsPerSample / 8;
                 format.BlockAlign = (short)(format.Channels * bytesPerSample);
@@ -57,7 +57,7 @@ namespace DirectSoundPlayback {
                     description.Control3D = true;
                     description.ControlVolume = true;
                     description.CanGetCurrentPosition = true;
-                    description.BufferBytes = 65536;
+                    description.BufferBytes = StreamingPlayer.BufferBytes;
                     uint count = source.ChannelCount;
                     this.notifyEvents = new AutoResetEvent[count];
                     this.Buffers = new Buffer[count];
@@ -112,9 +112,8 @@ namespace DirectSoundPlayback {
                 // offset wraps back to 0.
                 for (uint pass = 4; pass > 0; pass--) {
                     for (uint index = 0; index < count; index++) {
-                        this.Buffers[index].Write(writeOffsets[index], (Stream)this.Source.Streams[index], StreamingPlayer.ChunkSize, LockFlag.None);
-                        writeOffsets[index] = (writeOffsets[index] + StreamingPlayer.ChunkSize) % 65536;
-                        count = this.Source.ChannelCount;
+                        this.Buffers[index].Write(writeOffsets[index], this.Source.Streams[index], StreamingPlayer.ChunkSize, LockFlag.None);
+                        writeOffsets[index] = (writeOffsets[index] + StreamingPlayer.ChunkSize) % StreamingPlayer.BufferBytes;
                     }
                 }
                 for (uint index = 0; index < this.Source.ChannelCount; index++) {
@@ -129,8 +128,8 @@ namespace DirectSoundPlayback {
                     // A chunk is written only if the play cursor of channel 0 is not in the chunk
                     // about to be filled, which avoids overwriting audio still playing.
                     if (writeOffsets[signalled] / StreamingPlayer.ChunkSize != this.Buffers[0].PlayPosition / StreamingPlayer.ChunkSize) {
-                        this.Buffers[signalled].Write(writeOffsets[signalled], (Stream)this.Source.Streams[signalled], StreamingPlayer.ChunkSize, LockFlag.None);
-                        writeOffsets[signalled] = (writeOffsets[signalled] + StreamingPlayer.ChunkSize) % 65536;
+                        this.Buffers[signalled].Write(writeOffsets[signalled], this.Source.Streams[signalled], StreamingPlayer.ChunkSize, LockFlag.None);
+                        writeOffsets[signalled] = (writeOffsets[signalled] + StreamingPlayer.ChunkSize) % StreamingPlayer.BufferBytes;
                     }
                 }
                 Console.WriteLine("stopped");
